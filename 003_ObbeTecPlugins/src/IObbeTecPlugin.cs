@@ -4,7 +4,7 @@ using System.Drawing.Text;
 
 namespace ObbeTec.Plugins
 {
-	public enum ErrorSeverity { None, Notification, Warning, Critical, Fatal};
+	public enum ErrorSeverity { None, Notification, Normal, Warning, Important, Error, High, Critical, Severe, Fatal};
 
 	public interface IObbeTecPlugin : IDisposable
 	{

@@ -39,7 +39,7 @@ namespace ObbeTec.Plugins.FontCases
 		protected	static PrinterSettings printerSett			= new PrinterSettings();
 		protected DrawTextFormatFlags textFlags					= DrawTextFormatFlags.DT_SINGLELINE | DrawTextFormatFlags.DT_EXTERNALLEADING;
 		protected int	x_offset																= 0;
-		protected SysImageList sysImg														= new SysImageList(SysImageListSize.SmallIcons);
+		protected SysImageList sysImg														= new SysImageList(SysImageListSize.smallIcons);
 		protected Hashtable	ImageList														= new Hashtable(5, 0.7f);
 		protected	uint	_previewSize															= 24;
 		protected	int	printListOffset															= 0;

@@ -1,0 +1,308 @@
+// Stand-in for the GDI font calls of UtilityLibrary.Win32.WindowsAPI. The process's font table is
+// fontconfig's: a loaded file is added to it as an application font, so that System.Drawing
+// (Mono's libgdiplus) finds its face by name as GDI would, and the installed fonts are the others
+// fontconfig lists. A font handle names a System.Drawing.Font made from a LOGFONT.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace UtilityLibrary.Win32
+{
+	/// <summary>One face of a font file, as fontconfig describes it.</summary>
+	internal class FontFace
+	{
+		public string[] Families;
+		public string FullName;
+		public string Style;
+		public string File;
+		public int Weight;
+		public bool Italic;
+		public bool FixedPitch;
+
+		public bool HasFamily(string face)
+		{
+			return Array.FindIndex(Families, f => string.Equals(f, face, StringComparison.OrdinalIgnoreCase)) >= 0;
+		}
+	}
+
+	/// <summary>The few fontconfig calls that list the installed faces and read a file's faces.</summary>
+	internal static class FontConfig
+	{
+		const string Lib = "libfontconfig.so.1";
+		[DllImport(Lib)] static extern IntPtr FcPatternCreate();
+		[DllImport(Lib)] static extern void FcPatternDestroy(IntPtr p);
+		[DllImport(Lib)] static extern int FcPatternAddString(IntPtr p, string obj, byte[] s);
+		[DllImport(Lib)] static extern int FcPatternGetString(IntPtr p, string obj, int n, out IntPtr s);
+		[DllImport(Lib)] static extern int FcPatternGetInteger(IntPtr p, string obj, int n, out int i);
+		[DllImport(Lib)] static extern IntPtr FcObjectSetCreate();
+		[DllImport(Lib)] static extern int FcObjectSetAdd(IntPtr os, string obj);
+		[DllImport(Lib)] static extern void FcObjectSetDestroy(IntPtr os);
+		[DllImport(Lib)] static extern IntPtr FcFontList(IntPtr config, IntPtr p, IntPtr os);
+		[DllImport(Lib)] static extern void FcFontSetDestroy(IntPtr fs);
+		[DllImport(Lib)] static extern IntPtr FcFreeTypeQuery(byte[] file, int id, IntPtr blanks, out int count);
+		[DllImport(Lib)] static extern int FcWeightToOpenType(int weight);
+		[DllImport(Lib)] static extern int FcConfigAppFontAddFile(IntPtr config, byte[] file);
+		[DllImport(Lib)] static extern void FcConfigAppFontClear(IntPtr config);
+
+		/// <summary>Adds the file to the fonts of this process; false when it is not a font.</summary>
+		public static bool AddApplicationFont(string file)
+		{
+			return FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file)) != 0;
+		}
+
+		/// <summary>Leaves only these files among the fonts of this process.</summary>
+		public static void SetApplicationFonts(IEnumerable<string> files)
+		{
+			FcConfigAppFontClear(IntPtr.Zero);
+			foreach (string file in files)
+				AddApplicationFont(file);
+		}
+
+		static byte[] Utf8(string s)
+		{
+			return System.Text.Encoding.UTF8.GetBytes(s + "\0");
+		}
+
+		static FontFace ToFace(IntPtr p)
+		{
+			List<string> families = new List<string>();
+			IntPtr s;
+			for (int n = 0; FcPatternGetString(p, "family", n, out s) == 0; n++)
+				families.Add(Marshal.PtrToStringAnsi(s));
+			FontFace face = new FontFace();
+			face.Families = families.ToArray();
+			face.Style = FcPatternGetString(p, "style", 0, out s) == 0 ? Marshal.PtrToStringAnsi(s) : "Regular";
+			face.FullName = FcPatternGetString(p, "fullname", 0, out s) == 0 ? Marshal.PtrToStringAnsi(s) : (families.Count > 0 ? families[0] + " " + face.Style : face.Style);
+			face.File = FcPatternGetString(p, "file", 0, out s) == 0 ? Marshal.PtrToStringAnsi(s) : "";
+			int value;
+			face.Weight = FcPatternGetInteger(p, "weight", 0, out value) == 0 ? FcWeightToOpenType(value) : 400;
+			face.Italic = FcPatternGetInteger(p, "slant", 0, out value) == 0 && value != 0;
+			face.FixedPitch = FcPatternGetInteger(p, "spacing", 0, out value) == 0 && value >= 90;
+			return face;
+		}
+
+		/// <summary>The installed faces, only those of one family when face is given.</summary>
+		public static List<FontFace> ListInstalled(string face)
+		{
+			List<FontFace> faces = new List<FontFace>();
+			IntPtr pattern = FcPatternCreate();
+			if (!string.IsNullOrEmpty(face))
+				FcPatternAddString(pattern, "family", Utf8(face));
+			IntPtr os = FcObjectSetCreate();
+			foreach (string obj in new string[] { "family", "style", "fullname", "file", "weight", "slant", "spacing" })
+				FcObjectSetAdd(os, obj);
+			IntPtr set = FcFontList(IntPtr.Zero, pattern, os);
+			if (set != IntPtr.Zero)
+			{
+				int count = Marshal.ReadInt32(set);
+				IntPtr fonts = Marshal.ReadIntPtr(set, 8);
+				for (int i = 0; i < count; i++)
+					faces.Add(ToFace(Marshal.ReadIntPtr(fonts, i * IntPtr.Size)));
+				FcFontSetDestroy(set);
+			}
+			FcObjectSetDestroy(os);
+			FcPatternDestroy(pattern);
+			return faces;
+		}
+
+		/// <summary>The faces a font file holds; none when it is not a font.</summary>
+		public static List<FontFace> QueryFile(string file)
+		{
+			List<FontFace> faces = new List<FontFace>();
+			int count = 1;
+			for (int id = 0; id < count; id++)
+			{
+				IntPtr p = FcFreeTypeQuery(Utf8(file), id, IntPtr.Zero, out count);
+				if (p == IntPtr.Zero)
+					break;
+				faces.Add(ToFace(p));
+				FcPatternDestroy(p);
+			}
+			return faces;
+		}
+	}
+
+	public partial class WindowsAPI
+	{
+		/// <summary>A file in the process's font table, with how often it was added.</summary>
+		class LoadedFontFile
+		{
+			public List<FontFace> Faces;
+			public int References;
+		}
+
+		const int FR_PRIVATE = 0x10;
+		const int FR_NOT_ENUM = 0x20;
+		static readonly Dictionary<string, LoadedFontFile> loadedFiles = new Dictionary<string, LoadedFontFile>();
+		static readonly HashSet<string> removedInstalledFiles = new HashSet<string>();
+		static readonly Dictionary<IntPtr, Font> fontHandles = new Dictionary<IntPtr, Font>();
+		static int lastFontHandle = 0;
+
+		public delegate int EnumerateFontsCallbackType(ENUMLOGFONTEXDV fexdv, NEWTEXTMETRICEX tm, int fontType, ref object param);
+
+		#region Font resources
+		/// <summary>The file's full path on this machine, where a backslash separates folders as on Windows.</summary>
+		static string FontKey(string path)
+		{
+			return Path.GetFullPath(path.Replace('\\', '/'));
+		}
+
+		/// <summary>Loads the file into the process's font table; the number of fonts added, 0 when it cannot.</summary>
+		public static int AddFontResourceEx(string path, int flags, int reserved)
+		{
+			string key = FontKey(path);
+			LoadedFontFile loaded;
+			if (!loadedFiles.TryGetValue(key, out loaded))
+			{
+				List<FontFace> faces = File.Exists(key) ? FontConfig.QueryFile(key) : new List<FontFace>();
+				if (faces.Count == 0 || !FontConfig.AddApplicationFont(key))
+					return 0;
+				loaded = new LoadedFontFile();
+				loaded.Faces = faces;
+				loadedFiles[key] = loaded;
+			}
+			loaded.References++;
+			removedInstalledFiles.Remove(key);
+			return loaded.Faces.Count;
+		}
+
+		public static int AddFontResource(string path)
+		{
+			return AddFontResourceEx(path, 0, 0);
+		}
+
+		/// <summary>Drops the file from the font table; true when it was loaded (an installed file counts).</summary>
+		public static bool RemoveFontResourceEx(string path, int flags, int reserved)
+		{
+			string key = FontKey(path);
+			LoadedFontFile loaded;
+			if (loadedFiles.TryGetValue(key, out loaded))
+			{
+				if (--loaded.References == 0)
+				{
+					loadedFiles.Remove(key);
+					FontConfig.SetApplicationFonts(loadedFiles.Keys);
+				}
+				return true;
+			}
+			if (!removedInstalledFiles.Contains(key) && InstalledFaces(null).Exists(f => f.File == key))
+			{
+				removedInstalledFiles.Add(key);
+				return true;
+			}
+			return false;
+		}
+
+		public static bool RemoveFontResource(string path)
+		{
+			return RemoveFontResourceEx(path, 0, 0);
+		}
+		#endregion
+
+		#region Enumeration
+		static List<FontFace> InstalledFaces(string face)
+		{
+			return FontConfig.ListInstalled(face).FindAll(f => File.Exists(f.File) && !removedInstalledFiles.Contains(f.File) && !loadedFiles.ContainsKey(f.File));
+		}
+
+		/// <summary>The faces of the loaded files and then the installed fonts, only those of one family when face is given.</summary>
+		static List<FontFace> AllFaces(string face)
+		{
+			List<FontFace> faces = new List<FontFace>();
+			foreach (LoadedFontFile loaded in loadedFiles.Values)
+				faces.AddRange(loaded.Faces.FindAll(f => string.IsNullOrEmpty(face) || f.HasFamily(face)));
+			faces.AddRange(InstalledFaces(face));
+			return faces;
+		}
+
+		/// <summary>
+		/// Calls back once for each face and style of the installed fonts and the loaded files (of
+		/// lf.lfFaceName only, when given), filled as GDI fills them, until the callback returns 0.
+		/// </summary>
+		public static int EnumFontFamiliesEx(IntPtr hDC, LOGFONT lf, EnumerateFontsCallbackType callback, ref object param)
+		{
+			string face = lf == null ? null : lf.lfFaceName;
+			int result = 1;
+			HashSet<string> seen = new HashSet<string>();
+			foreach (FontFace f in AllFaces(face))
+			{
+				string family = string.IsNullOrEmpty(face) ? f.Families[0] : face;
+				if (!seen.Add(family + "|" + f.FullName + "|" + f.Style))
+					continue;
+				LOGFONT elf = new LOGFONT();
+				elf.lfFaceName = family;
+				elf.lfWeight = f.Weight;
+				elf.lfItalic = (byte)(f.Italic ? 1 : 0);
+				elf.lfCharSet = lf == null || lf.lfCharSet == 1 ? (byte)0 : lf.lfCharSet;
+				// FIXED_PITCH or VARIABLE_PITCH, and FF_MODERN for fixed-pitch faces
+				elf.lfPitchAndFamily = (byte)(f.FixedPitch ? 0x31 : 0x02);
+				ENUMLOGFONTEX elfex = new ENUMLOGFONTEX(elf);
+				elfex.elfFullName = f.FullName;
+				elfex.elfStyle = f.Style;
+
+				NEWTEXTMETRIC tm = new NEWTEXTMETRIC();
+				tm.tmWeight = f.Weight;
+				tm.tmItalic = elf.lfItalic;
+				// TMPF_FIXED_PITCH (set for variable pitch), TMPF_VECTOR and TMPF_TRUETYPE
+				tm.tmPitchAndFamily = (byte)((f.FixedPitch ? 0x30 : 0x01) | 0x02 | 0x04);
+				tm.ntmFlags = (f.Italic ? 0x01u : 0) | (f.Weight >= 700 ? 0x20u : 0) | (!f.Italic && f.Weight < 700 ? 0x40u : 0);
+
+				const int TRUETYPE_FONTTYPE = 4;
+				result = callback(new ENUMLOGFONTEXDV(elfex, new DESIGNVECTOR()), new NEWTEXTMETRICEX(tm, new FONTSIGNATURE()), TRUETYPE_FONTTYPE, ref param);
+				if (result == 0)
+					break;
+			}
+			return result;
+		}
+		#endregion
+
+		#region Font handles
+		/// <summary>
+		/// A font made from the LOGFONT: the face from the loaded files first, then from the
+		/// installed fonts; |lfHeight| pixels; bold from weight 600; italic. Zero when the face is
+		/// nowhere.
+		/// </summary>
+		public static IntPtr CreateFontIndirectEx(ENUMLOGFONTEXDV fontEx)
+		{
+			LOGFONT lf = fontEx.elfEnumLogfontEx.elfLogFont;
+			bool bold = lf.lfWeight >= 600;
+			bool italic = lf.lfItalic != 0;
+			FontFace best = null;
+			foreach (FontFace f in AllFaces(lf.lfFaceName))
+			{
+				// faces are listed loaded files first; a later one wins only with a better style match
+				if (best == null || ((f.Weight >= 600) == bold && f.Italic == italic && ((best.Weight >= 600) != bold || best.Italic != italic)))
+					best = f;
+			}
+			if (best == null)
+				return IntPtr.Zero;
+
+			FontStyle style = (bold ? FontStyle.Bold : FontStyle.Regular) | (italic ? FontStyle.Italic : FontStyle.Regular);
+			Font font = new Font(best.Families[0], Math.Max(1, Math.Abs(lf.lfHeight)), style, GraphicsUnit.Pixel);
+			IntPtr handle = new IntPtr(++lastFontHandle);
+			fontHandles[handle] = font;
+			return handle;
+		}
+
+		internal static Font FontFromHandle(IntPtr handle)
+		{
+			Font font;
+			if (!fontHandles.TryGetValue(handle, out font))
+				throw new ArgumentException("Not a font handle: " + handle);
+			return font;
+		}
+
+		public static bool DeleteObject(IntPtr handle)
+		{
+			Font font;
+			if (!fontHandles.TryGetValue(handle, out font))
+				return false;
+			fontHandles.Remove(handle);
+			font.Dispose();
+			return true;
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,81 @@
+// Stand-in for UtilityLibrary.General.TextUtil, GDI's DrawText on top of System.Drawing: it measures
+// (DT_CALCRECT) or draws text in a font handle from WindowsAPI.CreateFontIndirectEx or in a Font,
+// in the colour last given to WindowsAPI.SetTextColor for that device context.
+using System;
+using System.Drawing;
+using UtilityLibrary.Win32;
+
+namespace UtilityLibrary.General
+{
+	[Flags]
+	public enum DrawTextFormatFlags
+	{
+		DT_CENTER = 0x00000001,
+		DT_VCENTER = 0x00000004,
+		DT_SINGLELINE = 0x00000020,
+		DT_EXTERNALLEADING = 0x00000200,
+		DT_CALCRECT = 0x00000400,
+		DT_PATH_ELLIPSIS = 0x00004000,
+	}
+
+	public class TextUtil
+	{
+		public static int DrawTextFromHFont(Graphics g, string text, IntPtr hFont, ref Rectangle rect, int flags)
+		{
+			return DrawText(g, text, WindowsAPI.FontFromHandle(hFont), ref rect, flags);
+		}
+
+		public static int DrawText(Graphics g, string text, Font font, Rectangle rect, int flags)
+		{
+			return DrawText(g, text, font, ref rect, flags);
+		}
+
+		/// <summary>
+		/// With DT_CALCRECT sets the rectangle to the text's extent; otherwise draws the text inside
+		/// it. Returns the text's height.
+		/// </summary>
+		static int DrawText(Graphics g, string text, Font font, ref Rectangle rect, int flags)
+		{
+			DrawTextFormatFlags f = (DrawTextFormatFlags)flags;
+			using (StringFormat format = new StringFormat(StringFormat.GenericTypographic))
+			{
+				format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+				if ((f & DrawTextFormatFlags.DT_SINGLELINE) != 0)
+					format.FormatFlags |= StringFormatFlags.NoWrap;
+				if ((f & DrawTextFormatFlags.DT_CALCRECT) != 0)
+				{
+					SizeF size = g.MeasureString(text, font, PointF.Empty, format);
+					rect.Width = (int)Math.Ceiling(size.Width);
+					rect.Height = (int)Math.Ceiling(size.Height);
+					return rect.Height;
+				}
+				if ((f & DrawTextFormatFlags.DT_PATH_ELLIPSIS) != 0)
+					text = PathEllipsis(g, text, font, rect.Width, format);
+				format.Alignment = (f & DrawTextFormatFlags.DT_CENTER) != 0 ? StringAlignment.Center : StringAlignment.Near;
+				if ((f & (DrawTextFormatFlags.DT_VCENTER | DrawTextFormatFlags.DT_SINGLELINE)) == (DrawTextFormatFlags.DT_VCENTER | DrawTextFormatFlags.DT_SINGLELINE))
+					format.LineAlignment = StringAlignment.Center;
+				IntPtr hdc = g.GetHdc();
+				int colorRef = WindowsAPI.TextColor(hdc);
+				g.ReleaseHdc(hdc);
+				using (Brush brush = new SolidBrush(Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF)))
+					g.DrawString(text, font, brush, rect, format);
+				return (int)Math.Ceiling(g.MeasureString(text, font, rect.Width, format).Height);
+			}
+		}
+
+		/// <summary>Shortens a path that does not fit by putting "..." in its middle, keeping its last part.</summary>
+		static string PathEllipsis(Graphics g, string path, Font font, int width, StringFormat format)
+		{
+			int cut = Math.Max(path.LastIndexOfAny(new char[] { '\\', '/' }), 0);
+			string head = path.Substring(0, cut);
+			string tail = path.Substring(cut);
+			string text = path;
+			while (head.Length > 0 && g.MeasureString(text, font, PointF.Empty, format).Width > width)
+			{
+				head = head.Substring(0, head.Length - 1);
+				text = head + "..." + tail;
+			}
+			return text;
+		}
+	}
+}
