@@ -1,0 +1,61 @@
+using System.Windows.Forms;
+using ObbeTec.Controls;
+using Xunit;
+
+namespace ObbeTec.Tests
+{
+	public class ControlsTests
+	{
+		[Fact]
+		public void J21_ProgressStatusBarCancelFinishesTheProgressAndANewOneRearmsIt()
+		{
+			ProgressStatusBar bar = new ProgressStatusBar();
+			bar.ProgressPanel = new StatusBarPanel();
+			ProgressInfo first = new ProgressInfo(10, 60, 35, false);
+			bar.UpdateProgress(first);
+			Assert.Equal(bar.DefaultWidth, bar.ProgressPanel.Width);
+
+			bar.CancelClicked = true;
+			bar.UpdateProgress(first);
+			Assert.True(first.Canceled);
+			Assert.True(first.Finished);
+			Assert.Equal(0, bar.ProgressPanel.Width);
+
+			bar.UpdateProgress(new ProgressInfo(0, 10, 1, false));
+			Assert.False(bar.CancelClicked);
+		}
+
+		[Fact]
+		public void J21_CollapsePanelKeepsTheRequestedHeightUntilExpanded()
+		{
+			CollapsePanel panel = new CollapsePanel();
+			panel.Expanded = false;
+			int header = panel.Height;
+			panel.Height = 300;
+			Assert.Equal(header, panel.Height);
+
+			panel.Expanded = true;
+			Assert.Equal(300, panel.Height);
+			panel.Expanded = false;
+			panel.Expanded = true;
+			Assert.Equal(300, panel.Height);
+		}
+
+		[Fact]
+		public void J21_TreeViewRemembersExpandedNodesAndExpandsThemWithItsHandle()
+		{
+			FHTreeView tree = new FHTreeView();
+			TreeNode parent = tree.Nodes.Add("parent");
+			parent.Nodes.Add("child");
+			tree.ExpandedNodes.Add(parent);
+			tree.CreateControl();
+			Assert.True(parent.IsExpanded);
+
+			parent.Collapse();
+			Assert.False(tree.ExpandedNodes.Contains(parent));
+			parent.Expand();
+			parent.Expand();
+			Assert.Equal(1, tree.ExpandedNodes.Count);
+		}
+	}
+}
