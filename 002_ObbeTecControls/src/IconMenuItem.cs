@@ -85,7 +85,7 @@ namespace ObbeTec.Controls
 					return;
 				}
 				SizeF shortcut = e.Graphics.MeasureString(ShortcutText, SystemInformation.MenuFont);
-				e.ItemWidth = IconColumn + (int)text.Width + (ShortcutText.Length > 0 ? (int)shortcut.Width + 20 : 0) + 20;
+				e.ItemWidth = IconColumn + (int)text.Width + (ShortcutText.Length > 0 ? (int)shortcut.Width + 30 : 0) + 20;
 				e.ItemHeight = Math.Max(SystemInformation.SmallIconSize.Height + 4, (int)text.Height + 6);
 			}
 		}

@@ -376,7 +376,10 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 				}
 			}
 		}
+    private bool exiting = false;
     protected virtual void OnMenuExit(object sender, EventArgs e) {
+      exiting = true;
+      notifyIcon.Visible = false;
       Application.Exit();
     }
     
@@ -473,8 +476,10 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 		}
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e) {
 			splash.Hide();
-			// The close is always cancelled; the window is minimized into the tray and only
-			// OnMenuExit really ends the app.
+			// Unless OnMenuExit is ending the app, the close is cancelled and the window is
+			// minimized into the tray.
+			if(exiting)
+				return;
 			e.Cancel = true;
 			//GC HAS A MEMORY LEAK, OR SOMETHING, BECOMES PROBLEMATIC WHEN CLOSING AND OPENING IF NOT IMPLEMENTED THIS WAY
 			WindowState = FormWindowState.Minimized;
@@ -484,9 +489,9 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 		}
     protected override void Dispose(bool disposing) {
       // Window size and the current plugin are saved here on dispose; an empty name is stored when
-      // no plugin tab is selected.
-      base.Dispose (disposing);
-      if(disposing) {
+      // no plugin tab is selected. The tabs are read before base.Dispose disposes them, and only
+      // on the first call: Mono disposes a closing form again.
+      if(disposing && !IsDisposed) {
         notifyIcon.Dispose();
         splash.Dispose();
         if(PluginCommon.Configuration != null) {
@@ -499,6 +504,7 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
           PluginCommon.Configuration.SetConfigValue(GetProductName(), "DefaultPlugin", curPlugName);
         }
       }
+      base.Dispose (disposing);
     }
 
 		protected void OnAboutClick(object sender, EventArgs e) {

@@ -12,6 +12,13 @@ namespace ObbeTec.Plugins.FontCases
     SuppressMessage("Microsoft.Design", "CA1063:ImplementIDisposableCorrectly", Justification = "Needs cleanup.")]
     public class CharListPanel : Panel
     {
+        public CharListPanel()
+        {
+            miCopy = new IconMenuItem("Copy character", new EventHandler(ctxCopy_Click));
+            ContextMenu = new IconContextMenu(new IconMenuItem[] { miCopy });
+            ContextMenu.Popup += new EventHandler(ctx_Popup);
+        }
+
         #region Properties
 
         public ArrayList Characters

@@ -942,6 +942,13 @@ namespace ObbeTec.Plugins.FontCases
 			if (!ClientRectangle.Contains(rect))
 				TopIndex				= item.Index;
 		}
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			base.OnMouseDown(e);
+			// A drag starts once the pointer leaves the system's drag rectangle around the press.
+			if (e.Button == MouseButtons.Left)
+				_dragrect = new Rectangle(new Point(e.X - SystemInformation.DragSize.Width / 2, e.Y - SystemInformation.DragSize.Height / 2), SystemInformation.DragSize);
+		}
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
 			base.OnMouseUp (e);

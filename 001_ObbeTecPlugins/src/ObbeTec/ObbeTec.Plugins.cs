@@ -556,7 +556,8 @@ namespace ObbeTec
 					InvokePopulatorHandler ipoH = new InvokePopulatorHandler(this.InvokeLoadFontsFromInfoList);
 					// Runs the populator start on the UI thread through BeginInvoke; the returned
 					// handle is kept so a later folder switch can EndInvoke it before starting
-					// over.
+					// over. A plugin opened before the main window is shown has no handle yet.
+					if (!this.IsHandleCreated) this.CreateHandle();
 					CurrentInvoke = this.BeginInvoke(ipoH, new object[] {o1, o2, reloadCategorizers});
 				}
 				private void InvokeLoadFontsFromInfoList(object o1, object o2, bool reloadCategorizers)
