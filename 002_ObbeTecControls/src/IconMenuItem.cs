@@ -26,6 +26,8 @@ namespace ObbeTec.Controls
 		{
 			_iconImage = image;
 			OwnerDraw = true;
+			// Mono measures an owner-drawn item only when its MeasureItem event has a handler.
+			MeasureItem += new MeasureItemEventHandler(MeasureIconItem);
 		}
 
 		public Image IconImage
@@ -65,9 +67,8 @@ namespace ObbeTec.Controls
 			get { return (ShowShortcut && Shortcut != Shortcut.None) ? new KeysConverter().ConvertToString((Keys)Shortcut) : ""; }
 		}
 
-		protected override void OnMeasureItem(MeasureItemEventArgs e)
+		private void MeasureIconItem(object sender, MeasureItemEventArgs e)
 		{
-			base.OnMeasureItem(e);
 			if (Text == "-")
 			{
 				e.ItemHeight = 7;
@@ -85,7 +86,7 @@ namespace ObbeTec.Controls
 					return;
 				}
 				SizeF shortcut = e.Graphics.MeasureString(ShortcutText, SystemInformation.MenuFont);
-				e.ItemWidth = IconColumn + (int)text.Width + (ShortcutText.Length > 0 ? (int)shortcut.Width + 30 : 0) + 20;
+				e.ItemWidth = IconColumn + (int)text.Width + (ShortcutText.Length > 0 ? (int)shortcut.Width + 30 : 0) + 24;
 				e.ItemHeight = Math.Max(SystemInformation.SmallIconSize.Height + 4, (int)text.Height + 6);
 			}
 		}
@@ -109,6 +110,7 @@ namespace ObbeTec.Controls
 			using (Brush textBrush = new SolidBrush(textColor))
 			{
 				format.HotkeyPrefix = HotkeyPrefix.Show;
+				format.FormatFlags = StringFormatFlags.NoWrap;
 				format.LineAlignment = StringAlignment.Center;
 				if (OnMenuBar)
 				{

@@ -301,9 +301,10 @@ namespace ObbeTec.Plugins
 				fs.Close();
 				sr.Close();
 				
+				// The backup holds the log's last whole lines, at most maxSize bytes; it replaces the log.
 				if (errLogBackup.Exists)
 				{
-					if (errLogBackup.Length >= maxSize)
+					if (errLogBackup.Length <= maxSize)
 					{
 						errLog.Delete();
 						errLogBackup.MoveTo(errLog.FullName);
