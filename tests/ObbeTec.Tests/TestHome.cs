@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using ObbeTec.Plugins;
 using ObbeTec.Plugins.ToolForm.GUI;
@@ -49,6 +50,58 @@ namespace ObbeTec.Tests
 				}
 				return mainWindow;
 			}
+		}
+
+		/// <summary>The Font Manager plug-in's panel in the main window, and its controls.</summary>
+		public static ObbeTec.Plugins.FontCases.Plugin FontManager
+		{
+			get { return (ObbeTec.Plugins.FontCases.Plugin)MainWindow.pluginTabs.TabPages[0].Controls[0]; }
+		}
+
+		public static T Field<T>(object owner, string name)
+		{
+			return (T)Field(owner, name);
+		}
+
+		public static object Field(object owner, string name)
+		{
+			for (Type t = owner.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+				if (f != null)
+					return f.GetValue(owner);
+			}
+			throw new MissingFieldException(owner.GetType().Name, name);
+		}
+
+		/// <summary>Calls a non-public method, such as the On... methods that raise a control's events.</summary>
+		public static object Call(object owner, string name, params object[] args)
+		{
+			for (Type t = owner.GetType(); t != null; t = t.BaseType)
+			{
+				MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (m != null)
+					return m.Invoke(owner, args);
+			}
+			throw new MissingMethodException(owner.GetType().Name, name);
+		}
+
+		/// <summary>Lets the message loop run the work the program posted to it, such as its font loading.</summary>
+		public static void Pump()
+		{
+			for (int i = 0; i < 20; i++)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+
+		/// <summary>A copy of one of fonts-dejavu-core's fonts under another name.</summary>
+		public static string CopyFont(string dejavuName, string folder, string fileName)
+		{
+			string path = Path.Combine(folder, fileName);
+			File.Copy(Path.Combine("/usr/share/fonts/truetype/dejavu", dejavuName), path, true);
+			return path;
 		}
 
 		/// <summary>A scratch folder of its own, emptied first.</summary>

@@ -1,0 +1,178 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ObbeTec.Controls;
+using ObbeTec.Plugins;
+using ObbeTec.Plugins.FontCases;
+using Xunit;
+using FontFamily = ObbeTec.Plugins.FontCases.FontFamily;
+
+namespace ObbeTec.Tests
+{
+	/// <summary>The Font Manager tab of the main window, as a user drives it.</summary>
+	public class FontManagerTests
+	{
+		static FontCaseListBox List { get { return TestHome.Field<FontCaseListBox>(TestHome.FontManager, "listBox1"); } }
+		static ComboBox History { get { return TestHome.Field<ComboBox>(TestHome.FontManager, "cmbHistory"); } }
+		static FontCaseOptionsBar Options { get { return TestHome.Field<FontCaseOptionsBar>(TestHome.FontManager, "options"); } }
+
+		static FontCase[] Rows
+		{
+			get { return List.Items.Cast<FontCaseListBoxItem>().Select(i => i.FontCase).ToArray(); }
+		}
+
+		/// <summary>Picks a history entry as the user does: another one first, since the text must change.</summary>
+		internal static void Show(string entry)
+		{
+			ComboBox history = History;
+			if (!history.Items.Contains(entry))
+				history.Text = entry;
+			history.SelectedIndex = history.Items.IndexOf("Installed") == history.SelectedIndex ? 0 : history.Items.IndexOf("Installed");
+			TestHome.Pump();
+			history.SelectedIndex = history.Items.IndexOf(entry);
+			TestHome.Pump();
+		}
+
+		static string StatusText(int panel)
+		{
+			return TestHome.MainWindow.Controls.OfType<ProgressStatusBar>().Single().Panels[panel].Text;
+		}
+
+		[Fact]
+		public void J2_InstalledListShowsTheFontsOfTheFontsKeyDrawnInTheirFaces()
+		{
+			Show("Installed");
+			Assert.Equal(new[] { "DejaVu Sans, Bold", "DejaVu Sans, Book", "DejaVu Sans Mono, Book", "DejaVu Serif, Book" }.OrderBy(s => s), Rows.Select(f => f.ToString()).OrderBy(s => s));
+			Assert.All(Rows, f => Assert.True(f.IsInstalled && !f.IsCorrupt));
+			Assert.Equal(FontWeight.FW_BOLD, Rows.Single(f => f.Style == "Bold").Weight);
+
+			FontCaseFunctions.SendFontsChangedNotification();
+			Assert.Equal("4", StatusText(1));
+		}
+
+		[Fact]
+		public void J3_FolderFontsLoadPrivatelyAndANonFontIsLeftOutAndLogged()
+		{
+			string folder = TestHome.Folder("j3 fonts");
+			TestHome.CopyFont("DejaVuSerif-Bold.ttf", folder, "serif-bold.ttf");
+			TestHome.CopyFont("DejaVuSansMono-Bold.ttf", folder, "mono-bold.otf");
+			File.WriteAllText(Path.Combine(folder, "notes.ttf"), "not a font");
+
+			Show(folder);
+			Assert.Equal(new[] { "DejaVu Sans Mono, Bold", "DejaVu Serif, Bold" }.OrderBy(s => s), Rows.Select(f => f.ToString()).OrderBy(s => s));
+			Assert.All(Rows, f => Assert.False(f.IsInstalled));
+			Assert.Contains("notes.ttf", PluginCommon.ErrorLogContents);
+		}
+
+		[Fact]
+		public void J4_CategoryCountsMatchTheListAndACategoryShowsItsFonts()
+		{
+			Show("Installed");
+			TreeView categories = TestHome.Field<TreeView>(TestHome.FontManager, "treeView1");
+			TreeNode general = categories.Nodes.Cast<TreeNode>().Single(n => n.Text == "> General");
+			Assert.Contains(general.Nodes.Cast<TreeNode>(), n => n.Text == "All, " + List.Items.Count);
+
+			TreeNode bold = categories.Nodes.Cast<TreeNode>().Single(n => n.Text == "Styles").Nodes.Cast<TreeNode>().Single(n => n.Text.StartsWith("Bold"));
+			categories.SelectedNode = bold;
+			TestHome.Pump();
+			Assert.Equal(new[] { "DejaVu Sans, Bold" }, Rows.Select(f => f.ToString()));
+
+			// The family and pitch groupings work the same way for a caller, on GDI's enumeration.
+			ArrayList mono = FontCaseFunctions.EnumerateFonts(new UtilityLibrary.Win32.LOGFONT { lfFaceName = "DejaVu Sans Mono" });
+			FamilyCategorizer families = new FamilyCategorizer();
+			PitchCategorizer pitches = new PitchCategorizer();
+			foreach (FontCase f in mono)
+			{
+				families.AddMember(f);
+				pitches.AddMember(f);
+			}
+			Assert.Equal(mono.Count, ((ArrayList)families.Category2MemberList[FontFamily.Modern]).Count);
+			Assert.NotEmpty(pitches.Category2MemberList);
+		}
+
+		[Fact]
+		public void J5_FindFiltersTheListByRegularExpressionInAnyCase()
+		{
+			Show("Installed");
+			TextBox find = Options.Controls.OfType<TextBox>().Single();
+			find.Text = "MONO|bold";
+			TestHome.Call(find, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+			TestHome.Pump();
+			Assert.Equal(new[] { "DejaVu Sans Mono, Book", "DejaVu Sans, Bold" }.OrderBy(s => s), Rows.Select(f => f.ToString()).OrderBy(s => s));
+
+			find.Text = "";
+			TestHome.Call(find, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+			TestHome.Pump();
+			Assert.Equal(4, List.Items.Count);
+		}
+
+		[Fact]
+		public void J6_PreviewSizeTextAndDetailsChangeTheRows()
+		{
+			Show("Installed");
+			FontCaseListBox list = List;
+			Options.FontSize = 12;
+			int small = list.Items.Cast<FontCaseListBoxItem>().First().Height;
+			Options.FontSize = 48;
+			Assert.True(list.Items.Cast<FontCaseListBoxItem>().First().Height > small);
+
+			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Add));
+			Assert.Equal(55u, list.PreviewSize);
+			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Subtract));
+			Assert.Equal(47u, list.PreviewSize);
+			Options.FontSize = 150;
+			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Add));
+			Assert.Equal(150u, list.PreviewSize);
+			Options.FontSize = 6;
+			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Subtract));
+			Assert.Equal(6u, list.PreviewSize);
+			Options.FontSize = 24;
+
+			list.PreviewText = "<FontName> <FontSize>";
+			Assert.All(list.Items.Cast<FontCaseListBoxItem>(), i => Assert.Equal(i.FontCase.FriendlyName + " 24", i.Text));
+			int plain = list.Items.Cast<FontCaseListBoxItem>().First().Height;
+			list.ShowFontDetails = true;
+			list.RemeasureAll();
+			Assert.True(list.Items.Cast<FontCaseListBoxItem>().First().Height > plain);
+			list.ShowFontDetails = false;
+			list.PreviewText = Options.PreviewText;
+
+			// A face that cannot be drawn is a corrupt row.
+			FontCase broken = (FontCase)Rows.First().Clone();
+			broken.Name = "No Such Face";
+			list.Items.Add(new FontCaseListBoxItem("broken", broken));
+			list.RemeasureAll();
+			Assert.True(broken.IsCorrupt);
+			Assert.False(Rows.First().IsCorrupt);
+			list.Items.RemoveAt(list.Items.Count - 1);
+		}
+
+		[Fact]
+		public void J7_CharacterMapShowsTheSelectedFontsCharactersAndCopiesOne()
+		{
+			Show("Installed");
+			List.SetSelected(0, true);
+			CollapsePanel charMap = TestHome.Field<CollapsePanel>(TestHome.FontManager, "charViewPanel");
+			charMap.Expanded = true;
+			CharView view = (CharView)charMap.ContentControl;
+			Assert.Equal(Rows[0].CacheKey, view.CurrentFont.CacheKey);
+			CharListPanel panel = TestHome.Field<CharListPanel>(view, "charPanel");
+			Assert.Equal(223, panel.Characters.Count);
+			Assert.Equal("!", panel.Characters[0]);
+
+			view.CellSize = 80;
+			TestHome.Call(view, "trackBar2_Scroll", view, EventArgs.Empty);
+			Assert.Equal(80, panel.CellRectangle.Width);
+
+			TestHome.Pump();
+			Cursor.Position = panel.PointToScreen(new System.Drawing.Point(5, 5));
+			TestHome.Call(panel.ContextMenu, "OnPopup", EventArgs.Empty);
+			MenuItem copy = panel.ContextMenu.MenuItems[0];
+			Assert.Equal("Copy character: !", copy.Text);
+			copy.PerformClick();
+			Assert.Equal("!", Clipboard.GetDataObject().GetData(typeof(string)));
+		}
+	}
+}
