@@ -104,6 +104,52 @@ namespace ObbeTec.Tests
 			return path;
 		}
 
+		/// <summary>
+		/// A font of a family no other test has: a copy of one of fonts-dejavu-core's fonts whose
+		/// names say family (six letters) where they said "DejaVu".
+		/// </summary>
+		public static string MakeFont(string dejavuName, string folder, string fileName, string family)
+		{
+			byte[] font = File.ReadAllBytes(Path.Combine("/usr/share/fonts/truetype/dejavu", dejavuName));
+			foreach (System.Text.Encoding encoding in new System.Text.Encoding[] { System.Text.Encoding.BigEndianUnicode, System.Text.Encoding.ASCII })
+			{
+				byte[] from = encoding.GetBytes("DejaVu"), to = encoding.GetBytes(family);
+				for (int i = 0; i + from.Length <= font.Length; i++)
+				{
+					int j = 0;
+					while (j < from.Length && font[i + j] == from[j])
+						j++;
+					if (j == from.Length)
+						Array.Copy(to, 0, font, i, to.Length);
+				}
+			}
+			string path = Path.Combine(folder, fileName);
+			File.WriteAllBytes(path, font);
+			return path;
+		}
+
+		/// <summary>Answers the next message boxes the program shows, in turn, as the user would.</summary>
+		public static void AnswerMessageBoxes(params DialogResult[] answers)
+		{
+			System.Collections.Generic.Queue<DialogResult> left = new System.Collections.Generic.Queue<DialogResult>(answers);
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					if (f.GetType().Name == "MessageBoxForm" && f.DialogResult == DialogResult.None)
+					{
+						f.DialogResult = left.Dequeue();
+						if (left.Count == 0)
+							timer.Stop();
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
 		/// <summary>A scratch folder of its own, emptied first.</summary>
 		public static string Folder(string name)
 		{
