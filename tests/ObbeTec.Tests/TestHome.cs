@@ -15,6 +15,8 @@ namespace ObbeTec.Tests
 	{
 		public static readonly string Home = Environment.GetEnvironmentVariable("HOME");
 		public static readonly string Fonts = Path.Combine(Home, ".fonts");
+		public static readonly string Shortcut = "/etc/xdg/autostart/ObbeTec Font Tools.lnk";
+		public static readonly string StartupBackup = Path.Combine(Application.StartupPath, "obbetec_sushc.bak");
 		static Plugin mainWindow;
 
 		static TestHome()
@@ -24,6 +26,16 @@ namespace ObbeTec.Tests
 			Directory.CreateDirectory(Fonts);
 			foreach (string name in new[] { "DejaVuSans.ttf", "DejaVuSans-Bold.ttf", "DejaVuSansMono.ttf", "DejaVuSerif.ttf" })
 				File.Copy(Path.Combine("/usr/share/fonts/truetype/dejavu", name), Path.Combine(Fonts, name));
+			// As the installer did (and start.sh does), the startup shortcut is in place.
+			Directory.CreateDirectory(Path.GetDirectoryName(Shortcut));
+			if (!File.Exists(Shortcut))
+				File.WriteAllText(Shortcut, "ObbeTecFontTools.exe INSYSTRAY");
+			// The program keeps its settings and the shortcut's backup beside it, here the test host.
+			AppDomain.CurrentDomain.ProcessExit += delegate
+			{
+				File.Delete(PluginCommon.ConfigurationPath.Replace('\\', '/'));
+				File.Delete(StartupBackup);
+			};
 			// The test host is not the program's folder: plug-ins are loaded from the tests' own.
 			PluginCommon.PluginManager = new TestFolderPluginManager();
 		}

@@ -246,12 +246,13 @@ namespace ObbeTec.Plugins.FontCases
 					}
 					else
 					{
-						// Directories are moved through FileInfo.MoveTo. The node's name and path
-						// are rewritten once dest exists after the move.
-						org.MoveTo(dest.FullName);
+						// Directories are moved with Directory.Move (Mono's FileInfo.MoveTo moves files
+						// only). The node's name and path are only rewritten while dest does not exist
+						// after the move.
+						Directory.Move(org.FullName, dest.FullName);
 						dest.Refresh();
 						canEdit = dest.Exists;
-						if (canEdit)
+						if (!canEdit)
 						{
 							node.Name = e.Label;
 							node.FullPath = dest.FullName;
@@ -259,8 +260,8 @@ namespace ObbeTec.Plugins.FontCases
 					}
 				}
 			}
-			// Setting CancelEdit to true throws away the typed label: the Name setter has already
-			// set the text. canEdit stays true unless the destination is missing after the move.
+			// Setting CancelEdit to true throws away the typed label. canEdit stays true unless
+			// the destination is missing after the move.
 			e.CancelEdit = canEdit;
 		}
 		

@@ -1,0 +1,130 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ObbeTec.Plugins;
+using ObbeTec.Plugins.FontCases;
+using ObbeTec.Plugins.ToolForm.GUI;
+using Plugin = ObbeTec.Plugins.ToolForm.GUI.Plugin;
+using Xunit;
+
+namespace ObbeTec.Tests
+{
+	/// <summary>The folder tree, dragging fonts onto it, startup and file icons.</summary>
+	public class ShellTests
+	{
+		static FolderList Tree { get { return TestHome.Field<FolderList>(TestHome.FontManager, "fileList"); } }
+
+		static FolderListNode Node(TreeNodeCollection nodes, string name)
+		{
+			return nodes.OfType<FolderListNode>().Single(n => n.Name == name);
+		}
+
+		static void Menu(FolderList tree, FolderListNode node, string item)
+		{
+			tree.SelectedNode = node;
+			tree.ContextMenu.MenuItems.Cast<MenuItem>().Single(m => m.Text == item).PerformClick();
+		}
+
+		/// <summary>A folder on the desktop holding two fonts and a subfolder, shown in the tree.</summary>
+		static FolderListNode DesktopFolder(string name)
+		{
+			string folder = Path.Combine(TestHome.Home, "Desktop", name);
+			if (Directory.Exists(folder))
+				Directory.Delete(folder, true);
+			Directory.CreateDirectory(Path.Combine(folder, "sub"));
+			TestHome.CopyFont("DejaVuSans.ttf", folder, "a.ttf");
+			TestHome.CopyFont("DejaVuSerif.ttf", folder, "b.otf");
+			FolderList tree = Tree;
+			FolderListNode desktop = Node(tree.Nodes, "Desktop");
+			Menu(tree, desktop, "Refresh");
+			return Node(desktop.Nodes, name);
+		}
+
+		[Fact]
+		public void J3_TreeShowsTheWellKnownFoldersAndFontCountsAndExpandsLazily()
+		{
+			FolderList tree = Tree;
+			Assert.Equal(new[] { "My Computer", "Desktop", Path.GetFileName(TestHome.Home), "My Fonts" }, tree.Nodes.OfType<FolderListNode>().Select(n => n.Name));
+			FolderListNode folder = DesktopFolder("j3 tree");
+			Assert.Equal("j3 tree : 2 fonts", folder.Text);
+			Assert.Equal(1, folder.Nodes.Count);
+			folder.Expand();
+			Assert.Equal("sub", ((FolderListNode)folder.Nodes[0]).Name);
+		}
+
+		[Fact]
+		public void J13_DraggedRowsAreCopiedIntoTheFolderTheyAreDroppedOn()
+		{
+			FolderList tree = Tree;
+			FolderListNode folder = DesktopFolder("j13 target");
+			string source = TestHome.Folder("j13 source");
+			FontCase[] dragged = {
+				FontCase.FromFile(TestHome.MakeFont("DejaVuSans.ttf", source, "drag1.ttf", "Dragon"), FontCase.InstanceType.Private),
+				FontCase.FromFile(TestHome.MakeFont("DejaVuSerif.ttf", source, "drag2.ttf", "Dragon"), FontCase.InstanceType.Private) };
+			tree.SelectedNode = folder;
+			folder.EnsureVisible();
+			TestHome.Pump();
+			Cursor.Position = tree.PointToScreen(new Point(folder.Bounds.X + 5, folder.Bounds.Y + folder.Bounds.Height / 2));
+			TestHome.Call(tree, "OnDragDrop", new DragEventArgs(new DataObject(dragged), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+			Assert.True(File.Exists(Path.Combine(folder.FullPath, "drag1.ttf")));
+			Assert.True(File.Exists(Path.Combine(folder.FullPath, "drag2.ttf")));
+
+			// The list starts a drag once the pointer leaves the rectangle around the press.
+			FontCaseListBox list = TestHome.Field<FontCaseListBox>(TestHome.FontManager, "listBox1");
+			TestHome.Call(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+			Assert.True(TestHome.Field<Rectangle>(list, "_dragrect").Contains(20, 20));
+			TestHome.Call(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+			Assert.Equal(Rectangle.Empty, TestHome.Field<Rectangle>(list, "_dragrect"));
+		}
+
+		[Fact]
+		public void J14_TreeMenuCreatesRenamesDeletesAndRefreshesFolders()
+		{
+			FolderList tree = Tree;
+			FolderListNode folder = DesktopFolder("j14 tree");
+			Menu(tree, folder, "Create new folder");
+			FolderListNode created = Node(folder.Nodes, "New Folder");
+			Assert.True(Directory.Exists(created.FullPath));
+
+			TestHome.Call(tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(created, "Renamed"));
+			Assert.Equal("Renamed", created.Name);
+			Assert.True(Directory.Exists(created.FullPath));
+			Assert.False(Directory.Exists(Path.Combine(folder.FullPath, "New Folder")));
+
+			Menu(tree, created, "Delete");
+			Assert.False(Directory.Exists(Path.Combine(folder.FullPath, "Renamed")));
+			Assert.DoesNotContain(created, folder.Nodes.Cast<TreeNode>());
+
+			File.Copy(Path.Combine(folder.FullPath, "a.ttf"), Path.Combine(folder.FullPath, "sub", "c.ttf"));
+			Menu(tree, folder, "Refresh");
+			Assert.Equal("sub : 1 fonts", Node(folder.Nodes, "sub").Text);
+			TestHome.AnswerMessageBoxes(DialogResult.Yes);
+			Menu(tree, Node(folder.Nodes, "sub"), "Delete");
+			Assert.False(Directory.Exists(Path.Combine(folder.FullPath, "sub")));
+		}
+
+		[Fact]
+		public void J16_StartWithWindowsMovesTheShortcutToItsBackupAndBack()
+		{
+			Plugin main = TestHome.MainWindow;
+			Assert.True(Plugin.miStartup.Checked);
+			Plugin.miStartup.PerformClick();
+			Assert.False(File.Exists(TestHome.Shortcut));
+			Assert.True(File.Exists(TestHome.StartupBackup));
+			Assert.Equal(false, PluginCommon.Configuration.GetConfigValue(main.GetProductName(), "StartWithWindows"));
+
+			Plugin.miStartup.PerformClick();
+			Assert.True(File.Exists(TestHome.Shortcut));
+			Assert.Equal(true, PluginCommon.Configuration.GetConfigValue(main.GetProductName(), "StartWithWindows"));
+		}
+
+		[Fact]
+		public void J22_FileIconGivesIconsForFilesAndFolders()
+		{
+			string file = TestHome.CopyFont("DejaVuSans.ttf", TestHome.Folder("j22"), "icon.ttf");
+			Assert.Equal(SystemInformation.SmallIconSize, FileIcon.GetIcon(file, false, true).Size);
+			Assert.Equal(SystemInformation.IconSize, FileIcon.GetIcon(Path.GetDirectoryName(file), true, false).Size);
+		}
+	}
+}
