@@ -3,6 +3,7 @@
 // in the colour last given to WindowsAPI.SetTextColor for that device context.
 using System;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using UtilityLibrary.Win32;
 
 namespace UtilityLibrary.General
@@ -58,8 +59,29 @@ namespace UtilityLibrary.General
 				int colorRef = WindowsAPI.TextColor(hdc);
 				g.ReleaseHdc(hdc);
 				using (Brush brush = new SolidBrush(Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF)))
-					g.DrawString(text, font, brush, rect, format);
+				{
+					if (g.DpiY == WindowsAPI.GetDeviceCaps(IntPtr.Zero, WindowsAPI.LOGPIXELSY))
+						g.DrawString(text, font, brush, rect, format);
+					else
+						DrawOutlines(g, text, font, brush, rect, format);
+				}
 				return (int)Math.Ceiling(g.MeasureString(text, font, rect.Width, format).Height);
+			}
+		}
+
+		/// <summary>
+		/// Draws the text as outlines, which follow the page's units like the other drawing does: on
+		/// a printer's page Mono scales drawn strings by the printer's resolution once more.
+		/// </summary>
+		static void DrawOutlines(Graphics g, string text, Font font, Brush brush, Rectangle rect, StringFormat format)
+		{
+			using (GraphicsPath path = new GraphicsPath())
+			{
+				path.AddString(text, font.FontFamily, (int)font.Style, font.Unit == GraphicsUnit.Pixel ? font.Size : font.SizeInPoints * g.DpiY / 72, rect, format);
+				Region clip = g.Clip;
+				g.SetClip(rect, CombineMode.Intersect);
+				g.FillPath(brush, path);
+				g.Clip = clip;
 			}
 		}
 
