@@ -227,9 +227,10 @@ namespace UtilityLibrary.Win32
 				return SetItemHeight(list, wParam, lParam);
 			if (list != null && msg == WM_VSCROLL && (wParam == SB_LINEUP || wParam == SB_LINEDOWN))
 			{
-				int top = list.TopIndex + (wParam == SB_LINEUP ? -1 : 1);
-				if (top >= 0 && top < list.Items.Count)
-					list.TopIndex = top;
+				// one line up or down, through the list's own scroll bar
+				ScrollBar bar = FindScrollBar(list, false);
+				if (bar != null && bar.Enabled)
+					bar.Value = Math.Max(bar.Minimum, Math.Min(bar.Maximum, bar.Value + (wParam == SB_LINEUP ? -bar.SmallChange : bar.SmallChange)));
 				return 0;
 			}
 			Message m = Message.Create(hWnd, msg, new IntPtr(wParam), new IntPtr(lParam));
@@ -268,10 +269,11 @@ namespace UtilityLibrary.Win32
 			if (index < 0 || index >= list.Items.Count)
 				return -1;
 			System.Collections.Hashtable heights = (System.Collections.Hashtable)typeof(ListBox).GetField("item_heights", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list);
+			// Mono keeps the measured heights of an owner-drawn variable list by item.
 			if (heights == null)
 				list.ItemHeight = height;
 			else
-				heights[index] = height;
+				heights[list.Items[index]] = height;
 			typeof(ListBox).GetMethod("LayoutListBox", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, null);
 			return 0;
 		}

@@ -60,10 +60,21 @@ namespace ObbeTec.Tests
 			TestHome.CopyFont("DejaVuSansMono-Bold.ttf", folder, "mono-bold.otf");
 			File.WriteAllText(Path.Combine(folder, "notes.ttf"), "not a font");
 
+			Directory.CreateDirectory(Path.Combine(folder, "sub"));
+			TestHome.CopyFont("DejaVuSans-Bold.ttf", Path.Combine(folder, "sub"), "sub-bold.ttf");
+
 			Show(folder);
 			Assert.Equal(new[] { "DejaVu Sans Mono, Bold", "DejaVu Serif, Bold" }.OrderBy(s => s), Rows.Select(f => f.ToString()).OrderBy(s => s));
 			Assert.All(Rows, f => Assert.False(f.IsInstalled));
 			Assert.Contains("notes.ttf", PluginCommon.ErrorLogContents);
+
+			TestHome.Field<CheckBox>(TestHome.FontManager, "chkSubfold").Checked = true;
+			Show(folder);
+			Assert.Equal(3, List.Items.Count);
+			TestHome.Field<CheckBox>(TestHome.FontManager, "chkSubfold").Checked = false;
+
+			History.ContextMenu.MenuItems[0].PerformClick();
+			Assert.Equal(folder, Clipboard.GetDataObject().GetData(typeof(string)));
 		}
 
 		[Fact]
@@ -114,9 +125,9 @@ namespace ObbeTec.Tests
 			Show("Installed");
 			FontCaseListBox list = List;
 			Options.FontSize = 12;
-			int small = list.Items.Cast<FontCaseListBoxItem>().First().Height;
+			int small = list.GetItemHeight(0);
 			Options.FontSize = 48;
-			Assert.True(list.Items.Cast<FontCaseListBoxItem>().First().Height > small);
+			Assert.True(list.GetItemHeight(0) > small);
 
 			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Add));
 			Assert.Equal(55u, list.PreviewSize);
@@ -125,6 +136,11 @@ namespace ObbeTec.Tests
 			Options.FontSize = 150;
 			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Add));
 			Assert.Equal(150u, list.PreviewSize);
+			list.TopIndex = 0;
+			TestHome.Call(list, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
+			Assert.Equal(1, list.TopIndex);
+			TestHome.Call(list, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+			Assert.Equal(0, list.TopIndex);
 			Options.FontSize = 6;
 			TestHome.Call(list, "OnKeyDown", new KeyEventArgs(Keys.Subtract));
 			Assert.Equal(6u, list.PreviewSize);
@@ -132,10 +148,10 @@ namespace ObbeTec.Tests
 
 			list.PreviewText = "<FontName> <FontSize>";
 			Assert.All(list.Items.Cast<FontCaseListBoxItem>(), i => Assert.Equal(i.FontCase.FriendlyName + " 24", i.Text));
-			int plain = list.Items.Cast<FontCaseListBoxItem>().First().Height;
+			int plain = list.GetItemHeight(0);
 			list.ShowFontDetails = true;
 			list.RemeasureAll();
-			Assert.True(list.Items.Cast<FontCaseListBoxItem>().First().Height > plain);
+			Assert.True(list.GetItemHeight(0) > plain);
 			list.ShowFontDetails = false;
 			list.PreviewText = Options.PreviewText;
 
