@@ -14,7 +14,7 @@ namespace ObbeTec.Tests
 	/// <summary>The Font Manager tab of the main window, as a user drives it.</summary>
 	public class FontManagerTests
 	{
-		static FontCaseListBox List { get { return TestHome.Field<FontCaseListBox>(TestHome.FontManager, "listBox1"); } }
+		static FontCaseListBox List { get { return TestHome.List; } }
 		static ComboBox History { get { return TestHome.Field<ComboBox>(TestHome.FontManager, "cmbHistory"); } }
 		static FontCaseOptionsBar Options { get { return TestHome.Field<FontCaseOptionsBar>(TestHome.FontManager, "options"); } }
 

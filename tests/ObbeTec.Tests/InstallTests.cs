@@ -12,7 +12,7 @@ namespace ObbeTec.Tests
 	/// <summary>Installing, uninstalling and deleting the selected rows of a folder's list.</summary>
 	public class InstallTests
 	{
-		static FontCaseListBox List { get { return TestHome.Field<FontCaseListBox>(TestHome.FontManager, "listBox1"); } }
+		static FontCaseListBox List { get { return TestHome.List; } }
 
 		static string FontsKeyValue(string name)
 		{

@@ -71,7 +71,7 @@ namespace ObbeTec.Tests
 			Assert.True(File.Exists(Path.Combine(folder.FullPath, "drag2.ttf")));
 
 			// The list starts a drag once the pointer leaves the rectangle around the press.
-			FontCaseListBox list = TestHome.Field<FontCaseListBox>(TestHome.FontManager, "listBox1");
+			FontCaseListBox list = TestHome.List;
 			TestHome.Call(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
 			Assert.True(TestHome.Field<Rectangle>(list, "_dragrect").Contains(20, 20));
 			TestHome.Call(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));

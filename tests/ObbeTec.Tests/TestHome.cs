@@ -70,6 +70,11 @@ namespace ObbeTec.Tests
 			get { return (ObbeTec.Plugins.FontCases.Plugin)MainWindow.pluginTabs.TabPages[0].Controls[0]; }
 		}
 
+		public static ObbeTec.Plugins.FontCases.FontCaseListBox List
+		{
+			get { return Field<ObbeTec.Plugins.FontCases.FontCaseListBox>(FontManager, "listBox1"); }
+		}
+
 		public static T Field<T>(object owner, string name)
 		{
 			return (T)Field(owner, name);

@@ -19,7 +19,7 @@ namespace ObbeTec.Tests
 	/// <summary>Printing, dropping files, the tray, settings and the error log.</summary>
 	public class WindowTests
 	{
-		static FontCaseListBox List { get { return TestHome.Field<FontCaseListBox>(TestHome.FontManager, "listBox1"); } }
+		static FontCaseListBox List { get { return TestHome.List; } }
 
 		static int PrintedPages(FontCaseListBox list)
 		{
