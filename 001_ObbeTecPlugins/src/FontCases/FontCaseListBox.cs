@@ -103,6 +103,8 @@ namespace ObbeTec.Plugins.FontCases
 			this.SuspendLayout();
 			
 			DrawMode = DrawMode.OwnerDrawVariable;
+			// As Windows does for variable heights; Mono would snap the height to whole rows.
+			IntegralHeight = false;
 			this.SetStyle(	ControlStyles.DoubleBuffer | 
 							ControlStyles.AllPaintingInWmPaint | 
 							ControlStyles.UserPaint, true);
