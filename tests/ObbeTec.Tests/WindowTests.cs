@@ -82,6 +82,7 @@ namespace ObbeTec.Tests
 		public void J15_ClosingHidesToTheTrayAndShowBringsTheWindowBack()
 		{
 			Plugin main = TestHome.MainWindow;
+			int listHeight = TestHome.List.Height;
 			main.Close();
 			TestHome.Pump();
 			NotifyIcon tray = TestHome.Field<NotifyIcon>(main, "notifyIcon");
@@ -93,6 +94,7 @@ namespace ObbeTec.Tests
 			TestHome.Pump();
 			Assert.True(main.ShowInTaskbar && main.Visible);
 			Assert.False(tray.Visible);
+			Assert.Equal(listHeight, TestHome.List.Height);
 
 			SplashForm splash = TestHome.Field<SplashForm>(main, "splash");
 			Timer close = new Timer { Interval = 200 };
