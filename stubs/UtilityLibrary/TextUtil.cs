@@ -78,10 +78,8 @@ namespace UtilityLibrary.General
 			using (GraphicsPath path = new GraphicsPath())
 			{
 				path.AddString(text, font.FontFamily, (int)font.Style, font.Unit == GraphicsUnit.Pixel ? font.Size : font.SizeInPoints * g.DpiY / 72, rect, format);
-				Region clip = g.Clip;
-				g.SetClip(rect, CombineMode.Intersect);
+				// Mono's printer page does not take its clip back, so the page's own clip bounds the text.
 				g.FillPath(brush, path);
-				g.Clip = clip;
 			}
 		}
 

@@ -724,7 +724,8 @@ namespace ObbeTec.Plugins.FontCases
 
 			e.Graphics.PageUnit				= GraphicsUnit.Pixel;
 
-			int clipWidth					= (int)e.Graphics.ClipBounds.Width;
+			// The margin width in pixels: Mono's printer page reports its clip bounds unconverted.
+			int clipWidth					= (int)(e.MarginBounds.Width * e.Graphics.DpiX / 100);
 
 			IList tmpItems;
 			if (!_printSelected)
