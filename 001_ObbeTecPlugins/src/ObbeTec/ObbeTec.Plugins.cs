@@ -885,10 +885,11 @@ namespace ObbeTec
 							this.cmbHistory.Items.Insert(0, this.DragAndDropFolderName);
 							index = 0;
 						}
-						// When the drag-and-drop entry is already selected, SelectedIndex would
-						// not change and raise no event, so the handler is called directly.
-						if (this.cmbHistory.SelectedIndex != index)
-							this.cmbHistory.SelectedIndex = index;
+						// When the drag-and-drop entry is already selected, the text would not
+						// change and raise no event, so the handler is called directly. (The text is
+						// compared: Mono does not move SelectedIndex when an entry is inserted.)
+						if (!this.cmbHistory.Text.Equals(this.DragAndDropFolderName))
+							this.cmbHistory.Text = this.DragAndDropFolderName;
 						else
 							this.cmbHistory_TextChanged(this.cmbHistory, null);
 					}
