@@ -57,5 +57,26 @@ namespace ObbeTec.Tests
 			parent.Expand();
 			Assert.Equal(1, tree.ExpandedNodes.Count);
 		}
+
+		[Fact]
+		public void J21_MenuItemIconComesFromItsImageOrItsMenusImageListAndArtIsEmbedded()
+		{
+			Assert.Equal(new System.Drawing.Size(16, 16), FCCommon.GetEmbeddedIcon("Images.cancel.ico", 16, 16).Size);
+			Assert.Equal(new System.Drawing.Size(32, 32), FCCommon.GetEmbeddedIcon("Images.cancel.ico", 32, 32).Size);
+			Assert.Equal(FCCommon.GetEmbeddedImage("animatedstatus.animatedstatus.png").Size, new AnimatedStatus().Size);
+
+			IconMenuItem indexed = new IconMenuItem("indexed") { IconIndex = 1 };
+			System.Drawing.Bitmap own = new System.Drawing.Bitmap(16, 16);
+			IconMenuItem withImage = new IconMenuItem(own, "own", null);
+			IconContextMenu menu = new IconContextMenu(new[] { indexed, withImage });
+			menu.IconImageList = new ImageList();
+			menu.IconImageList.Images.Add(new System.Drawing.Bitmap(16, 16));
+			menu.IconImageList.Images.Add(new System.Drawing.Bitmap(16, 16));
+			System.Reflection.PropertyInfo icon = typeof(IconMenuItem).GetProperty("Icon", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			Assert.NotNull(icon.GetValue(indexed));
+			Assert.Same(own, icon.GetValue(withImage));
+			indexed.IconIndex = 5;
+			Assert.Null(icon.GetValue(indexed));
+		}
 	}
 }
