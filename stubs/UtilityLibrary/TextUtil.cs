@@ -56,7 +56,7 @@ namespace UtilityLibrary.General
 				if ((f & (DrawTextFormatFlags.DT_VCENTER | DrawTextFormatFlags.DT_SINGLELINE)) == (DrawTextFormatFlags.DT_VCENTER | DrawTextFormatFlags.DT_SINGLELINE))
 					format.LineAlignment = StringAlignment.Center;
 				IntPtr hdc = g.GetHdc();
-				int colorRef = WindowsAPI.TextColor(hdc);
+				int colorRef = WindowsAPI.TakeTextColor(hdc);
 				g.ReleaseHdc(hdc);
 				using (Brush brush = new SolidBrush(Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF)))
 				{

@@ -36,7 +36,7 @@ namespace UtilityLibrary.Win32
 			PROFILE = 0x0028,
 		}
 
-		public enum ScrollBarStyles { SB_HORZ = 0, SB_VERT = 1, SB_CTL = 2, SB_BOTH = 3 }
+		public enum ScrollBarStyles { SB_HORZ = 0, SB_VERT = 1, SB_BOTH = 3 }
 
 		public const int WM_FONTCHANGE = 0x001D;
 		public const int WM_HSCROLL = 0x0114;
@@ -200,15 +200,24 @@ namespace UtilityLibrary.Win32
 		/// <summary>Sets the colour TextUtil draws with on this device context; returns the old one.</summary>
 		public static int SetTextColor(IntPtr hDC, int colorRef)
 		{
-			int old = TextColor(hDC);
+			int old;
+			textColors.TryGetValue(hDC, out old);
 			textColors[hDC] = colorRef;
 			return old;
 		}
 
-		internal static int TextColor(IntPtr hDC)
+		/// <summary>
+		/// The colour set for the device context, black if none. It is taken once: Mono hands a
+		/// disposed Graphics' device context on to a later one, which must start black as a new
+		/// device context does.
+		/// </summary>
+		internal static int TakeTextColor(IntPtr hDC)
 		{
 			int color;
-			return textColors.TryGetValue(hDC, out color) ? color : 0;
+			if (!textColors.TryGetValue(hDC, out color))
+				return 0;
+			textColors.Remove(hDC);
+			return color;
 		}
 		#endregion
 
