@@ -133,8 +133,6 @@ namespace UtilityLibrary.Win32
 			public int References;
 		}
 
-		const int FR_PRIVATE = 0x10;
-		const int FR_NOT_ENUM = 0x20;
 		static readonly Dictionary<string, LoadedFontFile> loadedFiles = new Dictionary<string, LoadedFontFile>();
 		static readonly HashSet<string> removedInstalledFiles = new HashSet<string>();
 		static readonly Dictionary<IntPtr, Font> fontHandles = new Dictionary<IntPtr, Font>();
