@@ -20,7 +20,7 @@ namespace ObbeTec.Tests
 			PluginMenuItem item = Plugin.mnuPlugins.MenuItems.Cast<PluginMenuItem>().Single(m => m.ObbeTecPlugin == fontManager);
 			item.PerformClick();
 			item.PerformClick();
-			Assert.Single(main.pluginTabs.TabPages.Cast<PluginTabPage>().Where(p => p.ObbeTecPlugin == fontManager));
+			Assert.Single(main.pluginTabs.TabPages.Cast<PluginTabPage>(), p => p.ObbeTecPlugin == fontManager);
 			Assert.Same(fontManager, ((PluginTabPage)main.pluginTabs.SelectedTab).ObbeTecPlugin);
 		}
 	}
