@@ -363,7 +363,7 @@ namespace UtilityLibrary.Win32
 			if ((flags & SHGFI_ICON) != 0)
 			{
 				SysImageList list = new SysImageList((flags & SHGFI_SMALLICON) != 0 ? SysImageListSize.smallIcons : SysImageListSize.largeIcons);
-				info.iIcon = isFolder ? list.IconIndex(path, true, ShellIconStateConstants.su_image, FolderID.DESKTOP) : list.IconIndex(path);
+				info.iIcon = list.IconIndex(path);
 				info.hIcon = list.IconHandle(info.iIcon);
 			}
 			return 1;
