@@ -72,6 +72,11 @@ namespace ObbeTec.WebServicesServer
 
 		void Serve(HttpListenerContext context)
 		{
+			// The whole request is read first: a body left unread stalls the client's next call on
+			// the same kept-alive connection.
+			MemoryStream request = new MemoryStream();
+			context.Request.InputStream.CopyTo(request);
+			request.Position = 0;
 			string action = (context.Request.Headers["SOAPAction"] ?? "").Trim('"');
 			string name = action.Substring(action.LastIndexOf('/') + 1);
 			MemoryStream answer = new MemoryStream();
@@ -88,7 +93,7 @@ namespace ObbeTec.WebServicesServer
 					throw new ArgumentException("No operation " + name);
 				XmlSerializer[] operation = Operation(method);
 				object[] args;
-				using (XmlReader reader = XmlReader.Create(context.Request.InputStream))
+				using (XmlReader reader = XmlReader.Create(request))
 				{
 					reader.ReadToFollowing("Body", SoapNs);
 					reader.ReadStartElement();
