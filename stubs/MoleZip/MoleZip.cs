@@ -18,10 +18,10 @@ namespace MoleZip
 	{
 		ZipArchive _archive;
 
-		/// <summary>Opens the archive at path; writable asks for update mode.</summary>
+		/// <summary>Opens the archive at path for reading, the only way the program opens one.</summary>
 		public void Open(string path, bool writable)
 		{
-			_archive = ZipFile.Open(path, writable ? ZipArchiveMode.Update : ZipArchiveMode.Read);
+			_archive = ZipFile.OpenRead(path);
 		}
 
 		public IRecordsEnumerator Enumerate()
