@@ -36,7 +36,7 @@ namespace UtilityLibrary.Win32
 			PROFILE = 0x0028,
 		}
 
-		public enum ScrollBarStyles { SB_HORZ = 0, SB_VERT = 1, SB_BOTH = 3 }
+		public enum ScrollBarStyles { SB_BOTH = 3 }
 
 		public const int WM_FONTCHANGE = 0x001D;
 		public const int WM_HSCROLL = 0x0114;
@@ -83,7 +83,9 @@ namespace UtilityLibrary.Win32
 					path = Path.Combine(Path.Combine(home, ".config"), "autostart");
 					break;
 				case FolderID.CommonStartup:
-					path = "/etc/xdg/autostart";
+					// the first of the system's configuration folders, as the XDG autostart rules give it
+					string configDirs = Environment.GetEnvironmentVariable("XDG_CONFIG_DIRS");
+					path = Path.Combine(string.IsNullOrEmpty(configDirs) ? "/etc/xdg" : configDirs.Split(':')[0], "autostart");
 					break;
 				default:
 					// Folders only Windows has get one of their own in the user's data folder.
