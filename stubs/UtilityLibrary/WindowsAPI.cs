@@ -98,24 +98,25 @@ namespace UtilityLibrary.Win32
 		}
 
 		/// <summary>
-		/// Keeps the Windows Fonts registry key as Windows does: every font file in the fonts folder
-		/// has a value "Full name (TrueType)" holding its file name.
+		/// Makes the Windows Fonts registry key when it does not exist yet, as the system's own fonts
+		/// are registered when Windows is installed: every font file then in the fonts folder gets a
+		/// value "Full name (TrueType)" holding its file name. Later fonts get theirs when installed.
 		/// </summary>
 		static void RegisterFontsFolder(string fontsFolder)
 		{
-			using (RegistryKey fonts = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts"))
+			const string key = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts";
+			using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(key))
 			{
-				HashSet<string> known = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-				foreach (string name in fonts.GetValueNames())
-					known.Add(Convert.ToString(fonts.GetValue(name)));
+				if (existing != null)
+					return;
+			}
+			using (RegistryKey fonts = Registry.LocalMachine.CreateSubKey(key))
+			{
 				foreach (string file in Directory.GetFiles(fontsFolder))
 				{
-					string fileName = Path.GetFileName(file);
-					if (known.Contains(fileName))
-						continue;
 					List<FontFace> faces = FontConfig.QueryFile(file);
 					if (faces.Count > 0)
-						fonts.SetValue(faces[0].FullName + " (TrueType)", fileName);
+						fonts.SetValue(faces[0].FullName + " (TrueType)", Path.GetFileName(file));
 				}
 			}
 		}
