@@ -48,6 +48,7 @@ namespace ObbeTec.Tests
 			Assert.All(Rows, f => Assert.True(f.IsInstalled && !f.IsCorrupt));
 			Assert.Equal(FontWeight.FW_BOLD, Rows.Single(f => f.Style == "Bold").Weight);
 
+			ObbeTec.Plugins.ToolForm.GUI.Plugin.NumInstalled = 0;
 			FontCaseFunctions.SendFontsChangedNotification();
 			Assert.Equal("4", StatusText(1));
 		}

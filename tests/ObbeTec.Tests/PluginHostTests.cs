@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ObbeTec.Plugins;
@@ -10,13 +11,17 @@ namespace ObbeTec.Tests
 	public class PluginHostTests
 	{
 		[Fact]
-		public void J19_PluginFromPluginDllIsListedAndOpensOneTab()
+		public void J19_PluginDllBesideTheProgramIsLoadedListedAndOpensOneTab()
 		{
+			// The program's own plug-in manager loads FontManager.plugin.dll from the program's folder
+			// and its tab is the one open at exit.
+			File.Delete(TestHome.ProgramConfig);
+			Assert.Contains("Loading plugin of type ObbeTec.Plugins.FontCases.Plugin", TestHome.RunProgram());
+			Assert.Equal("Font Manager", TestHome.ReadConfig(TestHome.ProgramConfig).GetConfigValue("ObbeTec Font Tools", "DefaultPlugin"));
+
 			Plugin main = TestHome.MainWindow;
 			IObbeTecPlugin fontManager = PluginCommon.PluginManager.pluginsByName["Font Manager.0.1"] as IObbeTecPlugin;
-			// Loaded by FHPluginManager from FontManager.plugin.dll, the same assembly the program references.
 			Assert.Same(typeof(FontCase).Assembly, fontManager.GetType().Assembly);
-
 			PluginMenuItem item = Plugin.mnuPlugins.MenuItems.Cast<PluginMenuItem>().Single(m => m.ObbeTecPlugin == fontManager);
 			item.PerformClick();
 			item.PerformClick();

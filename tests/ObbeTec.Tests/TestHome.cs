@@ -8,21 +8,28 @@ using ObbeTec.Plugins.ToolForm.GUI;
 namespace ObbeTec.Tests
 {
 	/// <summary>
-	/// The home folder the tests run in (test.runsettings), with fonts-dejavu-core's fonts as the
-	/// installed fonts, and the main window built once as Main builds it.
+	/// The home folder the tests run in (test.runsettings), with their own registry and startup
+	/// folder, fonts-dejavu-core's fonts as the installed fonts, and the main window built once as
+	/// Main builds it.
 	/// </summary>
 	public static class TestHome
 	{
 		public static readonly string Home = Environment.GetEnvironmentVariable("HOME");
 		public static readonly string Fonts = Path.Combine(Home, ".fonts");
-		public static readonly string Shortcut = "/etc/xdg/autostart/ObbeTec Font Tools.lnk";
+		public static readonly string Shortcut = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_DIRS"), "autostart", "ObbeTec Font Tools.lnk");
 		public static readonly string StartupBackup = Path.Combine(Application.StartupPath, "obbetec_sushc.bak");
 		static Plugin mainWindow;
 
 		static TestHome()
 		{
-			if (Directory.Exists(Home))
-				Directory.Delete(Home, true);
+			// Only the tests' own home, which test.runsettings gives with their registry in it, is used,
+			// and of it only the folders the tests fill are emptied of an earlier run's leftovers.
+			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+			if (registry == null || !registry.StartsWith(Home + "/"))
+				throw new InvalidOperationException("The tests run in a home of their own: run them with test.runsettings.");
+			foreach (string own in new[] { Fonts, registry, Path.GetDirectoryName(Path.GetDirectoryName(Shortcut)) })
+				if (Directory.Exists(own))
+					Directory.Delete(own, true);
 			Directory.CreateDirectory(Fonts);
 			foreach (string name in new[] { "DejaVuSans.ttf", "DejaVuSans-Bold.ttf", "DejaVuSansMono.ttf", "DejaVuSerif.ttf" })
 				File.Copy(Path.Combine("/usr/share/fonts/truetype/dejavu", name), Path.Combine(Fonts, name));
@@ -35,16 +42,86 @@ namespace ObbeTec.Tests
 			{
 				File.Delete(PluginCommon.ConfigurationPath.Replace('\\', '/'));
 				File.Delete(StartupBackup);
+				File.Delete(ProgramConfig);
+				File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "obbetec_sushc.bak"));
 			};
-			// The test host is not the program's folder: plug-ins are loaded from the tests' own.
+			// The test host is not the program's folder: for the main window built here, plug-ins are
+			// loaded from the tests' own (RunProgram runs the program from there).
 			PluginCommon.PluginManager = new TestFolderPluginManager();
+			// A message box left without an answer would hang the run: it ends the run instead.
+			Form waiting = null;
+			int seconds = 0;
+			messageBoxGuard = new System.Threading.Timer(delegate
+			{
+				Form box = null;
+				try { box = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<Form>(Application.OpenForms), f => f.GetType().Name == "MessageBoxForm"); }
+				catch (InvalidOperationException) { }
+				seconds = box != null && box == waiting ? seconds + 1 : 0;
+				waiting = box;
+				if (seconds == 10)
+				{
+					Console.Error.WriteLine("A message box \"" + box.Text + "\" waits for an answer no test gives: the run ends.");
+					Environment.Exit(1);
+				}
+			}, null, 1000, 1000);
 		}
+
+		static System.Threading.Timer messageBoxGuard;
 
 		class TestFolderPluginManager : FHPluginManager
 		{
 			public override void InitPlugin()
 			{
 				LoadPlugins(GetPluginDllFiles(Path.GetDirectoryName(typeof(TestHome).Assembly.Location)));
+			}
+		}
+
+		/// <summary>
+		/// Runs the program as its users start it, from its folder (the tests' own, which holds it and
+		/// its plug-in), and ends it with File > Exit (Ctrl+X) once its window is shown. Returns what
+		/// it printed.
+		/// </summary>
+		public static string RunProgram()
+		{
+			const string title = "search --name \"^ObbeTec Font Tools, 0.2.5$\"";
+			string[] others = Xdotool(title).Split('\n');
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "ObbeTecFontTools.exe");
+			start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			using (System.Diagnostics.Process program = System.Diagnostics.Process.Start(start))
+			{
+				System.Threading.Tasks.Task<string> output = program.StandardOutput.ReadToEndAsync();
+				// its window is the one of that title that was not there before (this test host has one)
+				for (int i = 0; i < 60 && !program.WaitForExit(1000); i++)
+					foreach (string window in Xdotool(title).Split('\n'))
+						if (window.Length > 0 && Array.IndexOf(others, window) < 0)
+							Xdotool("key --window " + window + " ctrl+x");
+				if (!program.HasExited)
+					program.Kill();
+				return output.Result;
+			}
+		}
+
+		/// <summary>The configuration file of the program that RunProgram runs.</summary>
+		public static readonly string ProgramConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObbeTecFontTools.cfg");
+
+		public static PluginCommon.PluginConfiguration ReadConfig(string path)
+		{
+			using (Stream s = File.OpenRead(path))
+				return (PluginCommon.PluginConfiguration)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(s);
+		}
+
+		static string Xdotool(string arguments)
+		{
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("timeout", "30 xdotool " + arguments);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			using (System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start(start))
+			{
+				string output = xdotool.StandardOutput.ReadToEnd();
+				xdotool.WaitForExit();
+				return output;
 			}
 		}
 

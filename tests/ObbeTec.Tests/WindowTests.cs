@@ -105,34 +105,26 @@ namespace ObbeTec.Tests
 		}
 
 		[Fact]
-		public void J17_FontManagerSettingsAreWrittenAtDisposeAndRestored()
+		public void J17_SettingsAreRestoredAtStartAndWrittenAgainAtExit()
 		{
-			Hashtable loaded = new Hashtable(FontCase.AllLoadedFonts);
-			int installed = FontCase.AllLoadedFonts.CountInstalled, difference = FontCase.AllLoadedFonts.CountDifference;
-			ObbeTec.Plugins.FontCases.Plugin first = new ObbeTec.Plugins.FontCases.Plugin();
-			first.CreateLayout();
-			TestHome.Field<FontCaseListBox>(first, "listBox1").PreviewSize = 40;
-			TestHome.Field<FontCaseListBox>(first, "listBox1").PrintItemBackground = false;
-			TestHome.Field<FontCaseListBox>(first, "listBox1").ShowFontDetails = true;
-			first.IncludeSubfolders = true;
-			((CharView)TestHome.Field<ObbeTec.Controls.CollapsePanel>(first, "charViewPanel").ContentControl).CellSize = 90;
-			first.Dispose();
-			foreach (DictionaryEntry e in loaded)
-				FontCase.AllLoadedFonts[e.Key] = e.Value;
-			FontCase.AllLoadedFonts.CountInstalled = installed;
-			FontCase.AllLoadedFonts.CountDifference = difference;
+			// Settings as an earlier run left them; DefaultPlugin is left out, so only the exit writes it.
+			PluginCommon.PluginConfiguration earlier = new PluginCommon.PluginConfiguration();
+			earlier.SetConfigValue("ObbeTec Font Tools", "FormWindowSize", new Size(800, 600));
+			earlier.SetConfigValue("ObbeTec Font Tools", "StartWithWindows", true);
+			object[] fontManager = { "CategorizerPanelIsExpanded", false, "NavPanelWidth", 260, "PreviewSize", 40u, "PrintItemBackground", false,
+				"PrintExtendedInfo", false, "CharViewPanelIsExpanded", true, "CharViewPanelHeight", 150, "CharViewPanelCellSize", 90,
+				"IncludeSubfolders", true, "ShowFontDetails", true };
+			for (int i = 0; i < fontManager.Length; i += 2)
+				earlier.SetConfigValue("Font Manager", (string)fontManager[i], fontManager[i + 1]);
+			using (Stream s = File.Create(TestHome.ProgramConfig))
+				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, earlier);
 
-			string file = Path.Combine(TestHome.Folder("j17"), "settings.cfg");
-			PluginCommon.SaveConfig(file);
-			PluginCommon.LoadConfig(file, true);
-			ObbeTec.Plugins.FontCases.Plugin next = new ObbeTec.Plugins.FontCases.Plugin();
-			next.CreateLayout();
-			FontCaseListBox list = TestHome.Field<FontCaseListBox>(next, "listBox1");
-			Assert.Equal(40u, list.PreviewSize);
-			Assert.False(list.PrintItemBackground);
-			Assert.True(list.ShowFontDetails);
-			Assert.True(next.IncludeSubfolders);
-			Assert.Equal(90, ((CharView)TestHome.Field<ObbeTec.Controls.CollapsePanel>(next, "charViewPanel").ContentControl).CellSize);
+			TestHome.RunProgram();
+			PluginCommon.PluginConfiguration saved = TestHome.ReadConfig(TestHome.ProgramConfig);
+			Assert.Equal("Font Manager", saved.GetConfigValue("ObbeTec Font Tools", "DefaultPlugin"));
+			Assert.Equal(new Size(800, 600), saved.GetConfigValue("ObbeTec Font Tools", "FormWindowSize"));
+			for (int i = 0; i < fontManager.Length; i += 2)
+				Assert.Equal(fontManager[i + 1], saved.GetConfigValue("Font Manager", (string)fontManager[i]));
 		}
 
 		[Fact]
