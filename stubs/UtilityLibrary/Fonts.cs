@@ -20,6 +20,8 @@ namespace UtilityLibrary.Win32
 		public int Weight;
 		public bool Italic;
 		public bool FixedPitch;
+		/// <summary>GDI's FF_ family: FF_ROMAN, FF_SWISS, FF_MODERN, FF_SCRIPT, FF_DECORATIVE or FF_DONTCARE.</summary>
+		public byte Family;
 
 		public bool HasFamily(string face)
 		{
@@ -80,7 +82,68 @@ namespace UtilityLibrary.Win32
 			face.Weight = FcPatternGetInteger(p, "weight", 0, out value) == 0 ? FcWeightToOpenType(value) : 400;
 			face.Italic = FcPatternGetInteger(p, "slant", 0, out value) == 0 && value != 0;
 			face.FixedPitch = FcPatternGetInteger(p, "spacing", 0, out value) == 0 && value >= 90;
+			face.Family = face.FixedPitch ? (byte)0x30 : FamilyOf(face.File);
 			return face;
+		}
+
+		/// <summary>
+		/// The family GDI reports for a font file, from its OS/2 table: PANOSE's family kind and serif
+		/// style, or else sFamilyClass. FF_DONTCARE when the file says neither.
+		/// </summary>
+		static byte FamilyOf(string file)
+		{
+			const byte FF_DONTCARE = 0x00, FF_ROMAN = 0x10, FF_SWISS = 0x20, FF_SCRIPT = 0x40, FF_DECORATIVE = 0x50;
+			try
+			{
+				using (BinaryReader r = new BinaryReader(File.OpenRead(file)))
+				{
+					long start = 0;
+					if (BigEndian(r, 4) == 0x74746366) // 'ttcf': a collection, read its first font
+					{
+						r.BaseStream.Position = 12;
+						start = BigEndian(r, 4);
+					}
+					r.BaseStream.Position = start + 4;
+					long tables = BigEndian(r, 2);
+					for (int i = 0; i < tables; i++)
+					{
+						r.BaseStream.Position = start + 12 + i * 16;
+						if (BigEndian(r, 4) != 0x4F532F32) // 'OS/2'
+							continue;
+						BigEndian(r, 4);
+						r.BaseStream.Position = BigEndian(r, 4) + 30;
+						int familyClass = r.ReadByte();
+						r.ReadByte();
+						int kind = r.ReadByte(), serifStyle = r.ReadByte();
+						if (kind == 3)
+							return FF_SCRIPT;
+						if (kind == 4 || kind == 5)
+							return FF_DECORATIVE;
+						if (kind == 2 && serifStyle >= 11 && serifStyle <= 13)
+							return FF_SWISS;
+						if (kind == 2 && serifStyle >= 2)
+							return FF_ROMAN;
+						switch (familyClass)
+						{
+							case 1: case 2: case 3: case 4: case 5: case 7: return FF_ROMAN;
+							case 8: return FF_SWISS;
+							case 10: return FF_SCRIPT;
+							case 9: case 12: return FF_DECORATIVE;
+						}
+						return FF_DONTCARE;
+					}
+				}
+			}
+			catch (IOException) { }
+			return FF_DONTCARE;
+		}
+
+		static long BigEndian(BinaryReader r, int bytes)
+		{
+			long value = 0;
+			for (int i = 0; i < bytes; i++)
+				value = (value << 8) | r.ReadByte();
+			return value;
 		}
 
 		/// <summary>The installed faces, only those of one family when face is given.</summary>
@@ -234,8 +297,8 @@ namespace UtilityLibrary.Win32
 				elf.lfWeight = f.Weight;
 				elf.lfItalic = (byte)(f.Italic ? 1 : 0);
 				elf.lfCharSet = lf == null || lf.lfCharSet == 1 ? (byte)0 : lf.lfCharSet;
-				// FIXED_PITCH or VARIABLE_PITCH, and FF_MODERN for fixed-pitch faces
-				elf.lfPitchAndFamily = (byte)(f.FixedPitch ? 0x31 : 0x02);
+				// the face's family with FIXED_PITCH or VARIABLE_PITCH
+				elf.lfPitchAndFamily = (byte)(f.Family | (f.FixedPitch ? 0x01 : 0x02));
 				ENUMLOGFONTEX elfex = new ENUMLOGFONTEX(elf);
 				elfex.elfFullName = f.FullName;
 				elfex.elfStyle = f.Style;
@@ -243,8 +306,8 @@ namespace UtilityLibrary.Win32
 				NEWTEXTMETRIC tm = new NEWTEXTMETRIC();
 				tm.tmWeight = f.Weight;
 				tm.tmItalic = elf.lfItalic;
-				// TMPF_FIXED_PITCH (set for variable pitch), TMPF_VECTOR and TMPF_TRUETYPE
-				tm.tmPitchAndFamily = (byte)((f.FixedPitch ? 0x30 : 0x01) | 0x02 | 0x04);
+				// the face's family with TMPF_FIXED_PITCH (set for variable pitch), TMPF_VECTOR and TMPF_TRUETYPE
+				tm.tmPitchAndFamily = (byte)(f.Family | (f.FixedPitch ? 0x00 : 0x01) | 0x02 | 0x04);
 				tm.ntmFlags = (f.Italic ? 0x01u : 0) | (f.Weight >= 700 ? 0x20u : 0) | (!f.Italic && f.Weight < 700 ? 0x40u : 0);
 
 				const int TRUETYPE_FONTTYPE = 4;
@@ -259,8 +322,9 @@ namespace UtilityLibrary.Win32
 		#region Font handles
 		/// <summary>
 		/// A font made from the LOGFONT: the face from the loaded files first, then from the
-		/// installed fonts; |lfHeight| pixels; bold from weight 600; italic. Zero when the face is
-		/// nowhere.
+		/// installed fonts; bold from weight 600; italic. As in GDI, a positive lfHeight is the cell
+		/// height (ascent plus descent) in pixels and a negative one the character (em) height. Zero
+		/// when the face is nowhere.
 		/// </summary>
 		public static IntPtr CreateFontIndirectEx(ENUMLOGFONTEXDV fontEx)
 		{
@@ -278,7 +342,13 @@ namespace UtilityLibrary.Win32
 				return IntPtr.Zero;
 
 			FontStyle style = (bold ? FontStyle.Bold : FontStyle.Regular) | (italic ? FontStyle.Italic : FontStyle.Regular);
-			Font font = new Font(best.Families[0], Math.Max(1, Math.Abs(lf.lfHeight)), style, GraphicsUnit.Pixel);
+			float emHeight = Math.Max(1, Math.Abs(lf.lfHeight));
+			if (lf.lfHeight > 0)
+			{
+				using (System.Drawing.FontFamily family = new System.Drawing.FontFamily(best.Families[0]))
+					emHeight = Math.Max(1, lf.lfHeight * family.GetEmHeight(style) / (float)(family.GetCellAscent(style) + family.GetCellDescent(style)));
+			}
+			Font font = new Font(best.Families[0], emHeight, style, GraphicsUnit.Pixel);
 			IntPtr handle = new IntPtr(++lastFontHandle);
 			fontHandles[handle] = font;
 			return handle;

@@ -58,12 +58,27 @@ namespace UtilityLibrary.General
 				IntPtr hdc = g.GetHdc();
 				int colorRef = WindowsAPI.TakeTextColor(hdc);
 				g.ReleaseHdc(hdc);
+				// As GDI does, a single line about as tall as the rectangle or taller is drawn clipped to
+				// it: libgdiplus draws none of a line that does not fit, so it is laid out in a rectangle
+				// twice the line's height, centred or top-aligned as the text is.
+				RectangleF layout = rect;
+				float lineHeight = 2 * font.GetHeight(g);
+				bool clip = (f & DrawTextFormatFlags.DT_SINGLELINE) != 0 && lineHeight > rect.Height;
+				if (clip)
+					layout = new RectangleF(rect.X, format.LineAlignment == StringAlignment.Center ? rect.Y - (lineHeight - rect.Height) / 2 : rect.Y, rect.Width, lineHeight);
 				using (Brush brush = new SolidBrush(Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF)))
 				{
 					if (g.DpiY == WindowsAPI.GetDeviceCaps(IntPtr.Zero, WindowsAPI.LOGPIXELSY))
-						g.DrawString(text, font, brush, rect, format);
+					{
+						Region old = clip ? g.Clip : null;
+						if (clip)
+							g.SetClip(rect, CombineMode.Intersect);
+						g.DrawString(text, font, brush, layout, format);
+						if (clip)
+							g.Clip = old;
+					}
 					else
-						DrawOutlines(g, text, font, brush, rect, format);
+						DrawOutlines(g, text, font, brush, layout, format);
 				}
 				return (int)Math.Ceiling(g.MeasureString(text, font, rect.Width, format).Height);
 			}
@@ -73,7 +88,7 @@ namespace UtilityLibrary.General
 		/// Draws the text as outlines, which follow the page's units like the other drawing does: on
 		/// a printer's page Mono scales drawn strings by the printer's resolution once more.
 		/// </summary>
-		static void DrawOutlines(Graphics g, string text, Font font, Brush brush, Rectangle rect, StringFormat format)
+		static void DrawOutlines(Graphics g, string text, Font font, Brush brush, RectangleF rect, StringFormat format)
 		{
 			using (GraphicsPath path = new GraphicsPath())
 			{

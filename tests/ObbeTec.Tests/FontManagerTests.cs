@@ -91,16 +91,22 @@ namespace ObbeTec.Tests
 			TestHome.Pump();
 			Assert.Equal(new[] { "DejaVu Sans, Bold" }, Rows.Select(f => f.ToString()));
 
-			// The family and pitch groupings work the same way for a caller, on GDI's enumeration.
-			ArrayList mono = FontCaseFunctions.EnumerateFonts(new UtilityLibrary.Win32.LOGFONT { lfFaceName = "DejaVu Sans Mono" });
+			// The family and pitch groupings work the same way for a caller, on GDI's enumeration,
+			// which gives each face its own family.
 			FamilyCategorizer families = new FamilyCategorizer();
 			PitchCategorizer pitches = new PitchCategorizer();
-			foreach (FontCase f in mono)
-			{
-				families.AddMember(f);
-				pitches.AddMember(f);
-			}
-			Assert.Equal(mono.Count, ((ArrayList)families.Category2MemberList[FontFamily.Modern]).Count);
+			foreach (string face in new[] { "DejaVu Sans", "DejaVu Serif", "DejaVu Sans Mono" })
+				foreach (FontCase f in FontCaseFunctions.EnumerateFonts(new UtilityLibrary.Win32.LOGFONT { lfFaceName = face }))
+				{
+					families.AddMember(f);
+					pitches.AddMember(f);
+				}
+			Func<FontFamily, string[]> faces = family => ((ArrayList)families.Category2MemberList[family]).Cast<FontCase>().Select(f => f.Name).Distinct().OrderBy(n => n).ToArray();
+			Assert.Contains("DejaVu Sans", faces(FontFamily.Swiss));
+			Assert.DoesNotContain("DejaVu Serif", faces(FontFamily.Swiss));
+			Assert.Contains("DejaVu Serif", faces(FontFamily.Roman));
+			Assert.DoesNotContain("DejaVu Sans", faces(FontFamily.Roman));
+			Assert.Contains("DejaVu Sans Mono", faces(FontFamily.Modern));
 			Assert.NotEmpty(pitches.Category2MemberList);
 		}
 
@@ -190,6 +196,35 @@ namespace ObbeTec.Tests
 			Assert.Equal("Copy character: !", copy.Text);
 			copy.PerformClick();
 			Assert.Equal("!", Clipboard.GetDataObject().GetData(typeof(string)));
+
+			// A press on a character draws it magnified over the map.
+			int height = charMap.Height;
+			charMap.Height = 300;
+			TestHome.Pump();
+			Cursor.Position = panel.PointToScreen(new System.Drawing.Point(5, 5));
+			TestHome.Pump();
+			int released = DarkPixels(panel);
+			TestHome.Xdotool("mousedown 1");
+			TestHome.Pump();
+			int pressed = DarkPixels(panel);
+			TestHome.Xdotool("mouseup 1");
+			TestHome.Pump();
+			charMap.Height = height;
+			Assert.True(pressed > released + 1000, pressed + " dark pixels pressed, " + released + " released");
+		}
+
+		static int DarkPixels(Control control)
+		{
+			using (System.Drawing.Bitmap shot = new System.Drawing.Bitmap(control.Width, control.Height))
+			{
+				control.DrawToBitmap(shot, new System.Drawing.Rectangle(0, 0, control.Width, control.Height));
+				int dark = 0;
+				for (int x = 0; x < shot.Width; x++)
+					for (int y = 0; y < shot.Height; y++)
+						if (shot.GetPixel(x, y).GetBrightness() < 0.3)
+							dark++;
+				return dark;
+			}
 		}
 	}
 }

@@ -112,7 +112,7 @@ namespace ObbeTec.Tests
 				return (PluginCommon.PluginConfiguration)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(s);
 		}
 
-		static string Xdotool(string arguments)
+		public static string Xdotool(string arguments)
 		{
 			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("timeout", "30 xdotool " + arguments);
 			start.UseShellExecute = false;
