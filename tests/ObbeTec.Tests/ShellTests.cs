@@ -48,6 +48,17 @@ namespace ObbeTec.Tests
 			Assert.Equal(new[] { "My Computer", "Desktop", Path.GetFileName(TestHome.Home), "My Fonts" }, tree.Nodes.OfType<FolderListNode>().Select(n => n.Name));
 			FolderListNode folder = DesktopFolder("j3 tree");
 			Assert.Equal("j3 tree : 2 fonts", folder.Text);
+
+			// Chosen in the tree, the folder goes into the history; chosen there, its fonts load.
+			tree.SelectedNode = folder;
+			TestHome.Pump();
+			ComboBox history = TestHome.Field<ComboBox>(TestHome.FontManager, "cmbHistory");
+			Assert.Equal(folder.FullPath, history.Text);
+			TestHome.Call(history, "OnDropDown", System.EventArgs.Empty);
+			history.SelectedIndex = history.Items.IndexOf(folder.FullPath);
+			TestHome.Call(history, "OnSelectionChangeCommitted", System.EventArgs.Empty);
+			TestHome.Pump();
+			Assert.Equal(new[] { "a.ttf", "b.otf" }, TestHome.List.Items.Cast<FontCaseListBoxItem>().Select(i => Path.GetFileName(i.FontCase.FilePath)).OrderBy(n => n));
 			Assert.Equal(1, folder.Nodes.Count);
 			folder.Expand();
 			Assert.Equal("sub", ((FolderListNode)folder.Nodes[0]).Name);

@@ -47,6 +47,7 @@ namespace ObbeTec
 				protected IAsyncResult _curinvoke = null;
 				protected int _numInstalled = 0;
 				protected CheckBox chkSubfold = null;
+				protected string _historyTextAtDropDown = null;
 		
 				/// <summary> 
 				/// Required designer variable.
@@ -429,6 +430,8 @@ namespace ObbeTec
 					this.cmbHistory.Items.Add("Installed");
 					
 					this.cmbHistory.TextChanged += new EventHandler(this.cmbHistory_TextChanged);
+					this.cmbHistory.DropDown += new EventHandler(this.cmbHistory_DropDown);
+					this.cmbHistory.SelectionChangeCommitted += new EventHandler(this.cmbHistory_SelectionChangeCommitted);
 
 					// Selecting the "Installed" entry raises TextChanged, which loads the
 					// installed fonts, so the handler must be attached before this line.
@@ -659,6 +662,22 @@ namespace ObbeTec
 					{
 						PluginCommon.AddErrorEntry("Combo crashed because " + ex.Message, ErrorSeverity.High);
 					}
+				}
+
+				private void cmbHistory_DropDown(object sender, System.EventArgs e)
+				{
+					this._historyTextAtDropDown = this.cmbHistory.Text;
+				}
+
+				/// <summary>
+				/// Choosing the entry whose text is already shown raises no TextChanged, so that entry
+				/// is loaded here; a choice that changed the text was loaded by TextChanged.
+				/// </summary>
+				private void cmbHistory_SelectionChangeCommitted(object sender, System.EventArgs e)
+				{
+					if (this.cmbHistory.Text.Equals(this._historyTextAtDropDown))
+						this.cmbHistory_TextChanged(this.cmbHistory, e);
+					this._historyTextAtDropDown = null;
 				}
 
 				public void RefreshCurrentList()
