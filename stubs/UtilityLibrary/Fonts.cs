@@ -20,8 +20,6 @@ namespace UtilityLibrary.Win32
 		public int Weight;
 		public bool Italic;
 		public bool FixedPitch;
-		/// <summary>GDI's FF_ family: FF_ROMAN, FF_SWISS, FF_MODERN, FF_SCRIPT, FF_DECORATIVE or FF_DONTCARE.</summary>
-		public byte Family;
 
 		public bool HasFamily(string face)
 		{
@@ -82,20 +80,22 @@ namespace UtilityLibrary.Win32
 			face.Weight = FcPatternGetInteger(p, "weight", 0, out value) == 0 ? FcWeightToOpenType(value) : 400;
 			face.Italic = FcPatternGetInteger(p, "slant", 0, out value) == 0 && value != 0;
 			face.FixedPitch = FcPatternGetInteger(p, "spacing", 0, out value) == 0 && value >= 90;
-			face.Family = face.FixedPitch ? (byte)0x30 : FamilyOf(face.File);
 			return face;
 		}
 
 		/// <summary>
-		/// The family GDI reports for a font file, from its OS/2 table: PANOSE's family kind and serif
-		/// style, or else sFamilyClass. FF_DONTCARE when the file says neither.
+		/// GDI's FF_ family of a face: FF_MODERN for fixed pitch, otherwise from its file's OS/2
+		/// table, PANOSE's family kind and serif style or else sFamilyClass. FF_DONTCARE when the file
+		/// says neither.
 		/// </summary>
-		static byte FamilyOf(string file)
+		public static byte FamilyOf(FontFace face)
 		{
-			const byte FF_DONTCARE = 0x00, FF_ROMAN = 0x10, FF_SWISS = 0x20, FF_SCRIPT = 0x40, FF_DECORATIVE = 0x50;
+			const byte FF_DONTCARE = 0x00, FF_ROMAN = 0x10, FF_SWISS = 0x20, FF_MODERN = 0x30, FF_SCRIPT = 0x40, FF_DECORATIVE = 0x50;
+			if (face.FixedPitch)
+				return FF_MODERN;
 			try
 			{
-				using (BinaryReader r = new BinaryReader(File.OpenRead(file)))
+				using (BinaryReader r = new BinaryReader(File.OpenRead(face.File)))
 				{
 					long start = 0;
 					if (BigEndian(r, 4) == 0x74746366) // 'ttcf': a collection, read its first font
@@ -292,13 +292,14 @@ namespace UtilityLibrary.Win32
 				string family = string.IsNullOrEmpty(face) ? f.Families[0] : face;
 				if (!seen.Add(family + "|" + f.FullName + "|" + f.Style))
 					continue;
+				byte ff = FontConfig.FamilyOf(f);
 				LOGFONT elf = new LOGFONT();
 				elf.lfFaceName = family;
 				elf.lfWeight = f.Weight;
 				elf.lfItalic = (byte)(f.Italic ? 1 : 0);
 				elf.lfCharSet = lf == null || lf.lfCharSet == 1 ? (byte)0 : lf.lfCharSet;
 				// the face's family with FIXED_PITCH or VARIABLE_PITCH
-				elf.lfPitchAndFamily = (byte)(f.Family | (f.FixedPitch ? 0x01 : 0x02));
+				elf.lfPitchAndFamily = (byte)(ff | (f.FixedPitch ? 0x01 : 0x02));
 				ENUMLOGFONTEX elfex = new ENUMLOGFONTEX(elf);
 				elfex.elfFullName = f.FullName;
 				elfex.elfStyle = f.Style;
@@ -307,7 +308,7 @@ namespace UtilityLibrary.Win32
 				tm.tmWeight = f.Weight;
 				tm.tmItalic = elf.lfItalic;
 				// the face's family with TMPF_FIXED_PITCH (set for variable pitch), TMPF_VECTOR and TMPF_TRUETYPE
-				tm.tmPitchAndFamily = (byte)(f.Family | (f.FixedPitch ? 0x00 : 0x01) | 0x02 | 0x04);
+				tm.tmPitchAndFamily = (byte)(ff | (f.FixedPitch ? 0x00 : 0x01) | 0x02 | 0x04);
 				tm.ntmFlags = (f.Italic ? 0x01u : 0) | (f.Weight >= 700 ? 0x20u : 0) | (!f.Italic && f.Weight < 700 ? 0x40u : 0);
 
 				const int TRUETYPE_FONTTYPE = 4;

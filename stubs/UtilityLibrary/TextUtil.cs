@@ -62,10 +62,10 @@ namespace UtilityLibrary.General
 				// it: libgdiplus draws none of a line that does not fit, so it is laid out in a rectangle
 				// twice the line's height, centred or top-aligned as the text is.
 				RectangleF layout = rect;
-				float lineHeight = 2 * font.GetHeight(g);
-				bool clip = (f & DrawTextFormatFlags.DT_SINGLELINE) != 0 && lineHeight > rect.Height;
+				float layoutHeight = 2 * font.GetHeight(g);
+				bool clip = (f & DrawTextFormatFlags.DT_SINGLELINE) != 0 && layoutHeight > rect.Height;
 				if (clip)
-					layout = new RectangleF(rect.X, format.LineAlignment == StringAlignment.Center ? rect.Y - (lineHeight - rect.Height) / 2 : rect.Y, rect.Width, lineHeight);
+					layout = new RectangleF(rect.X, format.LineAlignment == StringAlignment.Center ? rect.Y - (layoutHeight - rect.Height) / 2 : rect.Y, rect.Width, layoutHeight);
 				using (Brush brush = new SolidBrush(Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF)))
 				{
 					if (g.DpiY == WindowsAPI.GetDeviceCaps(IntPtr.Zero, WindowsAPI.LOGPIXELSY))
