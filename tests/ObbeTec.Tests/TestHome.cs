@@ -27,7 +27,7 @@ namespace ObbeTec.Tests
 			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
 			if (registry == null || !registry.StartsWith(Home + "/"))
 				throw new InvalidOperationException("The tests run in a home of their own: run them with test.runsettings.");
-			foreach (string own in new[] { Fonts, registry, Path.GetDirectoryName(Path.GetDirectoryName(Shortcut)) })
+			foreach (string own in new[] { Fonts, registry, Environment.GetEnvironmentVariable("XDG_CONFIG_DIRS") })
 				if (Directory.Exists(own))
 					Directory.Delete(own, true);
 			Directory.CreateDirectory(Fonts);
@@ -85,11 +85,7 @@ namespace ObbeTec.Tests
 		{
 			const string title = "search --name \"^ObbeTec Font Tools, 0.2.5$\"";
 			string[] others = Xdotool(title).Split('\n');
-			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono", "ObbeTecFontTools.exe");
-			start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-			start.UseShellExecute = false;
-			start.RedirectStandardOutput = true;
-			using (System.Diagnostics.Process program = System.Diagnostics.Process.Start(start))
+			using (System.Diagnostics.Process program = Start("mono", "ObbeTecFontTools.exe"))
 			{
 				System.Threading.Tasks.Task<string> output = program.StandardOutput.ReadToEndAsync();
 				// its window is the one of that title that was not there before (this test host has one)
@@ -112,12 +108,19 @@ namespace ObbeTec.Tests
 				return (PluginCommon.PluginConfiguration)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(s);
 		}
 
-		public static string Xdotool(string arguments)
+		/// <summary>A process started in the tests' folder, its output read by the caller.</summary>
+		static System.Diagnostics.Process Start(string file, string arguments)
 		{
-			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("timeout", "30 xdotool " + arguments);
+			System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo(file, arguments);
+			start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
-			using (System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start(start))
+			return System.Diagnostics.Process.Start(start);
+		}
+
+		public static string Xdotool(string arguments)
+		{
+			using (System.Diagnostics.Process xdotool = Start("timeout", "30 xdotool " + arguments))
 			{
 				string output = xdotool.StandardOutput.ReadToEnd();
 				xdotool.WaitForExit();
