@@ -59,6 +59,15 @@ namespace ObbeTec.Tests
 			TestHome.Call(history, "OnSelectionChangeCommitted", System.EventArgs.Empty);
 			TestHome.Pump();
 			Assert.Equal(new[] { "a.ttf", "b.otf" }, TestHome.List.Items.Cast<FontCaseListBoxItem>().Select(i => Path.GetFileName(i.FontCase.FilePath)).OrderBy(n => n));
+			// Chosen with the mouse, an entry of another text loads as well.
+			Point arrow = history.PointToScreen(new Point(history.Width - 5, history.Height / 2));
+			TestHome.Xdotool("mousemove " + arrow.X + " " + arrow.Y + " click 1");
+			TestHome.Pump();
+			Point installed = history.PointToScreen(new Point(20, history.Height + history.ItemHeight * history.Items.IndexOf("Installed") + history.ItemHeight / 2));
+			TestHome.Xdotool("mousemove " + installed.X + " " + installed.Y + " click 1");
+			TestHome.Pump();
+			Assert.Equal("Installed", history.Text);
+			Assert.Equal(FontCaseFunctions.GetInstalledFonts().Count, TestHome.List.Items.Count);
 			Assert.Equal(1, folder.Nodes.Count);
 			folder.Expand();
 			Assert.Equal("sub", ((FolderListNode)folder.Nodes[0]).Name);

@@ -47,7 +47,7 @@ namespace ObbeTec
 				protected IAsyncResult _curinvoke = null;
 				protected int _numInstalled = 0;
 				protected CheckBox chkSubfold = null;
-				protected string _historyTextAtDropDown = null;
+				protected bool _historyChosen = false;
 		
 				/// <summary> 
 				/// Required designer variable.
@@ -430,7 +430,6 @@ namespace ObbeTec
 					this.cmbHistory.Items.Add("Installed");
 					
 					this.cmbHistory.TextChanged += new EventHandler(this.cmbHistory_TextChanged);
-					this.cmbHistory.DropDown += new EventHandler(this.cmbHistory_DropDown);
 					this.cmbHistory.SelectionChangeCommitted += new EventHandler(this.cmbHistory_SelectionChangeCommitted);
 
 					// Selecting the "Installed" entry raises TextChanged, which loads the
@@ -571,6 +570,7 @@ namespace ObbeTec
 				}
 				private void cmbHistory_TextChanged(object sender, System.EventArgs e)
 				{
+					this._historyChosen = false;
 					try
 					{
 						// A running populator is stopped first, and its half-filled list is
@@ -664,20 +664,20 @@ namespace ObbeTec
 					}
 				}
 
-				private void cmbHistory_DropDown(object sender, System.EventArgs e)
-				{
-					this._historyTextAtDropDown = this.cmbHistory.Text;
-				}
-
 				/// <summary>
-				/// Choosing the entry whose text is already shown raises no TextChanged, so that entry
-				/// is loaded here; a choice that changed the text was loaded by TextChanged.
+				/// Under Mono, choosing an entry in the list raises no TextChanged, whether the text
+				/// changes or not, so the chosen entry is loaded here once the choice is handled,
+				/// unless TextChanged has loaded it by then.
 				/// </summary>
 				private void cmbHistory_SelectionChangeCommitted(object sender, System.EventArgs e)
 				{
-					if (this.cmbHistory.Text.Equals(this._historyTextAtDropDown))
-						this.cmbHistory_TextChanged(this.cmbHistory, e);
-					this._historyTextAtDropDown = null;
+					this._historyChosen = true;
+					this.BeginInvoke(new MethodInvoker(this.LoadChosenHistory));
+				}
+				private void LoadChosenHistory()
+				{
+					if (this._historyChosen)
+						this.cmbHistory_TextChanged(this.cmbHistory, EventArgs.Empty);
 				}
 
 				public void RefreshCurrentList()
