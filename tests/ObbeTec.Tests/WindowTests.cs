@@ -35,6 +35,18 @@ namespace ObbeTec.Tests
 		{
 			FontManagerTests.Show("Installed");
 			FontCaseListBox list = List;
+			// A preview after Print... does not print, and Print... after it does; the printer here is
+			// a controller that keeps its pages, behind the status dialog that Print... leaves.
+			PrintDocument document = TestHome.Field<PrintDocument>(list, "printDoc");
+			PreviewPrintController printer = new PreviewPrintController();
+			document.PrintController = new PrintControllerWithStatusDialog(printer);
+			Form preview = (Form)typeof(FontCaseListBox).GetField("printPreviewDialog", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			list.BeginInvoke(new MethodInvoker(() => { TestHome.Pump(); preview.Close(); }));
+			list.PrintPreview();
+			Assert.Empty(printer.GetPreviewPageInfo());
+			document.Print();
+			Assert.NotEmpty(printer.GetPreviewPageInfo());
+
 			list.PreviewSize = 12;
 			list.RemeasureAll();
 			Assert.Equal(1, PrintedPages(list));

@@ -381,6 +381,10 @@ namespace ObbeTec.Plugins.FontCases
 				p							= new Pen(Color.FromArgb(70, 70, 0), borderWidth);
 			}
 
+			// On a printer's page libgdiplus takes a brush's coordinates in points (1/72 inch) rather
+			// than in the page's pixels, so the gradient is scaled to span the row there too.
+			if (isPrinting && e.Graphics.DpiY != WindowsAPI.GetDeviceCaps(IntPtr.Zero, WindowsAPI.LOGPIXELSY))
+				((LinearGradientBrush)rectBrush).ScaleTransform(72 / e.Graphics.DpiX, 72 / e.Graphics.DpiY, MatrixOrder.Append);
 			if (!isPrinting || PrintItemBackground)
 				e.Graphics.FillRectangle(rectBrush, bounds);
 			rectBrush.Dispose();
@@ -410,13 +414,14 @@ namespace ObbeTec.Plugins.FontCases
 			#region Draw font file's name
 			if (ShowFontDetails) {
 				Graphics g					= e.Graphics;
-				g.DrawString((!isPrinting || PrintExtendedInfo) 
+				// Drawn through TextUtil, which places text on a printer's page as on the screen.
+				int detailsTop				= bounds.Top + (int)((Math.Max(smallFont.Height, sysImg.Size.Height) - smallFont.Height) / 2 * dpiRatioY);
+				TextUtil.DrawText(g, (!isPrinting || PrintExtendedInfo) 
 					? fc.ToString() + ", " + fc.FilePath + ((fc.IsInstalled) ? (" from " + fc.Vendor) : ", " + fc.Copyright) 
 					: fc.ToString(), 
 					smallFont, 
-					SystemBrushes.WindowText,
-					bounds.Left + lastX,
-					bounds.Top + (Math.Max(smallFont.Height, sysImg.Size.Height) - smallFont.Height) / 2 * dpiRatioY);
+					new Rectangle(bounds.Left + lastX, detailsTop, bounds.Width - lastX, (int)(Math.Max(smallFont.Height, sysImg.Size.Height) * dpiRatioY)),
+					(int)DrawTextFormatFlags.DT_SINGLELINE);
 				lastX					= 0;
 			}
 			#endregion
@@ -521,9 +526,15 @@ namespace ObbeTec.Plugins.FontCases
 		}
 		public void PrintPreview()
 		{
+			// Mono's preview sends the pages to the document's controller when that one already shows
+			// a status dialog, as after Print, and else puts its own there and leaves it, which would
+			// take every later Print; so it starts from a plain one, and the document gets its own back.
+			PrintController printController				= printDoc.PrintController;
+			printDoc.PrintController					= new StandardPrintController();
 			printPreviewDialog.Document					= printDoc;
 			printPreviewDialog.Document.PrinterSettings	= printerSett;
 			printPreviewDialog.ShowDialog((IWin32Window) this.FindForm());
+			printDoc.PrintController					= printController;
 			Invalidate();
 		}
 		public void Print()
