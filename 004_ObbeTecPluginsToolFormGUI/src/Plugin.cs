@@ -509,8 +509,9 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 
 		protected void OnAboutClick(object sender, EventArgs e) {
 			if(splash.FormBorderStyle != FormBorderStyle.FixedToolWindow) {
-				splash.FormBorderStyle = FormBorderStyle.FixedToolWindow;
 				splash.ControlBox = true;
+				splash.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+				splash.RecreateWindow();
 				splash.SplashStatusText = "Copyright © 2004 ObbeTec Software. All rights reserved.";
 			}
 			splash.ShowDialog(this);

@@ -78,6 +78,13 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
       this.Height = pictureBox1.BackgroundImage.Height + label1.Height;
     }
 		/// <summary>
+		/// Makes the window again. Under Mono a window first made without a control box gets a close
+		/// box that closes it only when it is made again with the control box on.
+		/// </summary>
+		public void RecreateWindow() {
+			RecreateHandle();
+		}
+		/// <summary>
 		/// Text shown in the bottom label, "Loading..." by default.
 		/// </summary>
 		public string SplashStatusText {

@@ -108,12 +108,21 @@ namespace ObbeTec.Tests
 			Assert.False(tray.Visible);
 			Assert.Equal(listHeight, TestHome.List.Height);
 
+			// Help > About closes by its close box; a box that does not close it is given up on after 5 s.
 			SplashForm splash = TestHome.Field<SplashForm>(main, "splash");
+			int ticks = 0;
 			Timer close = new Timer { Interval = 200 };
-			close.Tick += delegate { if (splash.Visible) { close.Stop(); splash.DialogResult = DialogResult.OK; } };
+			close.Tick += delegate
+			{
+				if (splash.Visible && ticks++ == 0)
+					TestHome.Xdotool("mousemove " + (splash.Right - 10) + " " + (splash.Top + 8) + " click 1");
+				else if (ticks > 25) { close.Stop(); splash.DialogResult = DialogResult.Abort; }
+			};
 			close.Start();
 			TestHome.Call(main, "OnAboutClick", main, EventArgs.Empty);
+			close.Stop();
 			Assert.StartsWith("Copyright", splash.SplashStatusText);
+			Assert.Equal(DialogResult.Cancel, splash.DialogResult);
 		}
 
 		[Fact]
