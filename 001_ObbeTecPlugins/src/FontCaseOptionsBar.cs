@@ -288,5 +288,17 @@ namespace ObbeTec.Plugins
 		private void FontCaseOptionsBar_PreviewTextChanged(object sender, System.EventArgs e)
 		{
 		}
+
+		/// <summary>
+		/// The preview text box ends where Find starts, as its anchors keep it. Mono's layout loses the
+		/// right anchor's distance once the bar has been narrower than the box (while the window is
+		/// built or sent to the tray), and the box then grows under Find and Size, which hide its
+		/// arrow, or over them once the window is made again.
+		/// </summary>
+		protected override void OnLayout(System.Windows.Forms.LayoutEventArgs e)
+		{
+			base.OnLayout(e);
+			this.cmbPreviewText.Width = System.Math.Max(0, this.label1.Left - 5 - this.cmbPreviewText.Left);
+		}
 	}
 }

@@ -561,6 +561,21 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
       this.WindowState = FormWindowState.Normal;
 			notifyIcon.Visible = false;
 			Show();
+			RestackChildren(this);
+		}
+		/// <summary>
+		/// Mono makes the window again when ShowInTaskbar changes, and stacks the child windows it
+		/// makes again the other way round, so the Size box's text covered its arrows. Each child
+		/// is brought to the front from the last to the first, which stacks them as their controls
+		/// are ordered and leaves that order as it was.
+		/// </summary>
+		static void RestackChildren(Control parent) {
+			Control[] children = new Control[parent.Controls.Count];
+			parent.Controls.CopyTo(children, 0);
+			for (int i = children.Length - 1; i >= 0; i--) {
+				children[i].BringToFront();
+				RestackChildren(children[i]);
+			}
 		}
     private void notifyIcon_Click(object sender, EventArgs e) {
       // Only a left double-click restores the window; other buttons are left to the context menu.

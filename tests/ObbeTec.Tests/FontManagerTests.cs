@@ -161,6 +161,8 @@ namespace ObbeTec.Tests
 			Assert.True(list.GetItemHeight(0) > plain);
 			list.ShowFontDetails = false;
 			list.PreviewText = Options.PreviewText;
+			// The preview-text box ends before Find, which would hide its drop-down arrow.
+			Assert.True(TestHome.Field<ComboBox>(Options, "cmbPreviewText").Right <= TestHome.Field<Label>(Options, "label1").Left);
 
 			// A face that cannot be drawn is a corrupt row.
 			FontCase broken = (FontCase)Rows.First().Clone();

@@ -107,6 +107,14 @@ namespace ObbeTec.Tests
 			Assert.True(main.ShowInTaskbar && main.Visible);
 			Assert.False(tray.Visible);
 			Assert.Equal(listHeight, TestHome.List.Height);
+			// Size works again: a press on its up arrow raises it.
+			NumericUpDown size = TestHome.Field<NumericUpDown>(TestHome.Field<FontCaseOptionsBar>(TestHome.FontManager, "options"), "numericUpDown1");
+			decimal sizeBefore = size.Value;
+			Point up = size.PointToScreen(new Point(size.Width - 8, 4));
+			TestHome.Xdotool("mousemove " + up.X + " " + up.Y + " click 1");
+			TestHome.Pump();
+			Assert.Equal(sizeBefore + 1, size.Value);
+			size.Value = sizeBefore;
 
 			// Help > About closes by its close box; a box that does not close it is given up on after 5 s.
 			SplashForm splash = TestHome.Field<SplashForm>(main, "splash");
