@@ -91,10 +91,15 @@ namespace ObbeTec.Tests
 			Assert.True(File.Exists(Path.Combine(folder.FullPath, "drag2.ttf")));
 
 			// The list starts a drag once the pointer leaves the rectangle around the press.
+			// The press selects its row before a drag can start, so the drag carries that row.
 			FontCaseListBox list = TestHome.List;
-			TestHome.Call(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
-			Assert.True(TestHome.Field<Rectangle>(list, "_dragrect").Contains(20, 20));
-			TestHome.Call(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+			list.ClearSelected();
+			list.SetSelected(1, true);
+			Rectangle first = list.GetItemRectangle(0);
+			TestHome.Call(list, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, first.Y + 5, 0));
+			Assert.Equal(new[] { true, false }, list.Items.Cast<FontCaseListBoxItem>().Take(2).Select(i => i.Selected));
+			Assert.True(TestHome.Field<Rectangle>(list, "_dragrect").Contains(20, first.Y + 5));
+			TestHome.Call(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, first.Y + 5, 0));
 			Assert.Equal(Rectangle.Empty, TestHome.Field<Rectangle>(list, "_dragrect"));
 		}
 

@@ -961,7 +961,12 @@ namespace ObbeTec.Plugins.FontCases
 			base.OnMouseDown(e);
 			// A drag starts once the pointer leaves the system's drag rectangle around the press.
 			if (e.Button == MouseButtons.Left)
+			{
 				_dragrect = new Rectangle(new Point(e.X - SystemInformation.DragSize.Width / 2, e.Y - SystemInformation.DragSize.Height / 2), SystemInformation.DragSize);
+				// Windows reports the press's selection at once, Mono only at the button's release,
+				// which a drag never gets, so the drag would carry the rows selected before the press.
+				OnSelectedIndexChanged(EventArgs.Empty);
+			}
 		}
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
