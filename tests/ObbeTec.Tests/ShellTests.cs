@@ -59,7 +59,9 @@ namespace ObbeTec.Tests
 			TestHome.Call(history, "OnSelectionChangeCommitted", System.EventArgs.Empty);
 			TestHome.Pump();
 			Assert.Equal(new[] { "a.ttf", "b.otf" }, TestHome.List.Items.Cast<FontCaseListBoxItem>().Select(i => Path.GetFileName(i.FontCase.FilePath)).OrderBy(n => n));
-			// Chosen with the mouse, an entry of another text loads as well.
+			// Chosen with the mouse, an entry of another text loads as well (the two are all the history).
+			foreach (object entry in history.Items.Cast<object>().Where(i => !i.Equals(folder.FullPath) && !i.Equals("Installed")).ToArray())
+				history.Items.Remove(entry);
 			Point arrow = history.PointToScreen(new Point(history.Width - 5, history.Height / 2));
 			TestHome.Xdotool("mousemove " + arrow.X + " " + arrow.Y + " click 1");
 			TestHome.Pump();
@@ -92,6 +94,7 @@ namespace ObbeTec.Tests
 
 			// The list starts a drag once the pointer leaves the rectangle around the press.
 			// The press selects its row before a drag can start, so the drag carries that row.
+			FontManagerTests.Show("Installed");
 			FontCaseListBox list = TestHome.List;
 			list.ClearSelected();
 			list.SetSelected(1, true);

@@ -47,7 +47,7 @@ namespace ObbeTec
 				protected IAsyncResult _curinvoke = null;
 				protected int _numInstalled = 0;
 				protected CheckBox chkSubfold = null;
-				protected bool _historyChosen = false;
+				protected bool _historyLoaded = false;
 		
 				/// <summary> 
 				/// Required designer variable.
@@ -430,6 +430,7 @@ namespace ObbeTec
 					this.cmbHistory.Items.Add("Installed");
 					
 					this.cmbHistory.TextChanged += new EventHandler(this.cmbHistory_TextChanged);
+					this.cmbHistory.DropDown += new EventHandler(this.cmbHistory_DropDown);
 					this.cmbHistory.SelectionChangeCommitted += new EventHandler(this.cmbHistory_SelectionChangeCommitted);
 
 					// Selecting the "Installed" entry raises TextChanged, which loads the
@@ -570,7 +571,7 @@ namespace ObbeTec
 				}
 				private void cmbHistory_TextChanged(object sender, System.EventArgs e)
 				{
-					this._historyChosen = false;
+					this._historyLoaded = true;
 					try
 					{
 						// A running populator is stopped first, and its half-filled list is
@@ -664,19 +665,24 @@ namespace ObbeTec
 					}
 				}
 
+				private void cmbHistory_DropDown(object sender, System.EventArgs e)
+				{
+					this._historyLoaded = false;
+				}
+
 				/// <summary>
-				/// Under Mono, choosing an entry in the list raises no TextChanged, whether the text
-				/// changes or not, so the chosen entry is loaded here once the choice is handled,
-				/// unless TextChanged has loaded it by then.
+				/// Under Mono, choosing an entry in the list raises TextChanged only at times, before or
+				/// after this event, and never when the text stays the same. The chosen entry is loaded
+				/// here once the choice is handled, unless TextChanged has loaded an entry since the
+				/// list dropped down.
 				/// </summary>
 				private void cmbHistory_SelectionChangeCommitted(object sender, System.EventArgs e)
 				{
-					this._historyChosen = true;
 					this.BeginInvoke(new MethodInvoker(this.LoadChosenHistory));
 				}
 				private void LoadChosenHistory()
 				{
-					if (this._historyChosen)
+					if (!this._historyLoaded)
 						this.cmbHistory_TextChanged(this.cmbHistory, EventArgs.Empty);
 				}
 
