@@ -381,9 +381,10 @@ namespace ObbeTec.Plugins.FontCases
 				p							= new Pen(Color.FromArgb(70, 70, 0), borderWidth);
 			}
 
-			// On a printer's page libgdiplus takes a brush's coordinates in points (1/72 inch) rather
-			// than in the page's pixels, so the gradient is scaled to span the row there too.
-			if (isPrinting && e.Graphics.DpiY != WindowsAPI.GetDeviceCaps(IntPtr.Zero, WindowsAPI.LOGPIXELSY))
+			// On a printer's page (not the preview's, whose ratio is 1) libgdiplus takes a brush's
+			// coordinates in points (1/72 inch) rather than in the page's pixels, so the gradient is
+			// scaled to span the row there too.
+			if (isPrinting && dpiRatioY != 1)
 				((LinearGradientBrush)rectBrush).ScaleTransform(72 / e.Graphics.DpiX, 72 / e.Graphics.DpiY, MatrixOrder.Append);
 			if (!isPrinting || PrintItemBackground)
 				e.Graphics.FillRectangle(rectBrush, bounds);
@@ -415,12 +416,13 @@ namespace ObbeTec.Plugins.FontCases
 			if (ShowFontDetails) {
 				Graphics g					= e.Graphics;
 				// Drawn through TextUtil, which places text on a printer's page as on the screen.
-				int detailsTop				= bounds.Top + (int)((Math.Max(smallFont.Height, sysImg.Size.Height) - smallFont.Height) / 2 * dpiRatioY);
+				int detailsBand				= Math.Max(smallFont.Height, sysImg.Size.Height);
+				int detailsTop				= bounds.Top + (int)((detailsBand - smallFont.Height) / 2 * dpiRatioY);
 				TextUtil.DrawText(g, (!isPrinting || PrintExtendedInfo) 
 					? fc.ToString() + ", " + fc.FilePath + ((fc.IsInstalled) ? (" from " + fc.Vendor) : ", " + fc.Copyright) 
 					: fc.ToString(), 
 					smallFont, 
-					new Rectangle(bounds.Left + lastX, detailsTop, bounds.Width - lastX, (int)(Math.Max(smallFont.Height, sysImg.Size.Height) * dpiRatioY)),
+					new Rectangle(bounds.Left + lastX, detailsTop, bounds.Width - lastX, (int)(detailsBand * dpiRatioY)),
 					(int)DrawTextFormatFlags.DT_SINGLELINE);
 				lastX					= 0;
 			}
