@@ -482,6 +482,9 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 				return;
 			e.Cancel = true;
 			//GC HAS A MEMORY LEAK, OR SOMETHING, BECOMES PROBLEMATIC WHEN CLOSING AND OPENING IF NOT IMPLEMENTED THIS WAY
+			// Mono makes the window again when ShowInTaskbar changes, and puts a window made again at the
+			// next default place unless it is placed by hand, so it is kept where it is hidden.
+			StartPosition = FormStartPosition.Manual;
 			WindowState = FormWindowState.Minimized;
 			ShowInTaskbar = false;
 			notifyIcon.Visible = true;

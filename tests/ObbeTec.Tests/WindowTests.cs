@@ -95,6 +95,7 @@ namespace ObbeTec.Tests
 		{
 			Plugin main = TestHome.MainWindow;
 			int listHeight = TestHome.List.Height;
+			Point hiddenAt = main.Location;
 			main.Close();
 			TestHome.Pump();
 			NotifyIcon tray = TestHome.Field<NotifyIcon>(main, "notifyIcon");
@@ -106,6 +107,7 @@ namespace ObbeTec.Tests
 			TestHome.Pump();
 			Assert.True(main.ShowInTaskbar && main.Visible);
 			Assert.False(tray.Visible);
+			Assert.Equal(hiddenAt, main.Location);
 			Assert.Equal(listHeight, TestHome.List.Height);
 			// Size works again: a press on its up arrow raises it.
 			NumericUpDown size = TestHome.Field<NumericUpDown>(TestHome.Field<FontCaseOptionsBar>(TestHome.FontManager, "options"), "numericUpDown1");
