@@ -582,7 +582,8 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 		}
     private void notifyIcon_Click(object sender, EventArgs e) {
       // Only a left double-click restores the window; other buttons are left to the context menu.
-      if(Control.MouseButtons == MouseButtons.Left) {
+      // The button is read from the event: under Mono it is already reported up when DoubleClick comes.
+      if(e is MouseEventArgs && ((MouseEventArgs) e).Button == MouseButtons.Left) {
 				showApp_Click(null, null);
       }
     }

@@ -109,6 +109,13 @@ namespace ObbeTec.Tests
 			Assert.False(tray.Visible);
 			Assert.Equal(hiddenAt, main.Location);
 			Assert.Equal(listHeight, TestHome.List.Height);
+			// A left double-click on the icon restores too; Mono raises DoubleClick once the button is up.
+			main.Close();
+			TestHome.Pump();
+			TestHome.Call(tray, "OnDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
+			TestHome.Pump();
+			Assert.True(main.ShowInTaskbar && main.Visible);
+			Assert.Equal(hiddenAt, main.Location);
 			// Size works again: a press on its up arrow raises it.
 			NumericUpDown size = TestHome.Field<NumericUpDown>(TestHome.Field<FontCaseOptionsBar>(TestHome.FontManager, "options"), "numericUpDown1");
 			decimal sizeBefore = size.Value;
