@@ -468,8 +468,13 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 			
       if(splash.Visible)
 				splash.Hide();
-      if(InitInSysTray)
-        Close();
+      // Started with INSYSTRAY, the window goes to the tray once, after it is loaded: under Mono a
+      // Close inside OnLoad is lost or never returns, and the window is loaded again each time Mono
+      // makes it again.
+      if(InitInSysTray) {
+        InitInSysTray = false;
+        BeginInvoke(new MethodInvoker(Close));
+      }
     }
 		protected override void SetVisibleCore(bool value) {
 			base.SetVisibleCore(value);

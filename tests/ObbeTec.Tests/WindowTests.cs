@@ -116,6 +116,19 @@ namespace ObbeTec.Tests
 			TestHome.Pump();
 			Assert.True(main.ShowInTaskbar && main.Visible);
 			Assert.Equal(hiddenAt, main.Location);
+			// Started with INSYSTRAY, the window goes to the tray once it is loaded, and only then: Mono
+			// loads it again when it makes it again, as Show does, and a Close while it does so does not
+			// return, so a Show that has not returned after 30 s ends the run.
+			main.Close();
+			TestHome.Pump();
+			typeof(Plugin).GetField("InitInSysTray", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(main, true);
+			using (new System.Threading.Timer(delegate { Console.Error.WriteLine("Show has not returned: the run ends."); Environment.Exit(1); }, null, 30000, System.Threading.Timeout.Infinite))
+				tray.ContextMenu.MenuItems[0].PerformClick();
+			TestHome.Pump();
+			Assert.True(tray.Visible && !main.ShowInTaskbar);
+			tray.ContextMenu.MenuItems[0].PerformClick();
+			TestHome.Pump();
+			Assert.True(main.ShowInTaskbar && main.Visible);
 			// Size works again: a press on its up arrow raises it.
 			NumericUpDown size = TestHome.Field<NumericUpDown>(TestHome.Field<FontCaseOptionsBar>(TestHome.FontManager, "options"), "numericUpDown1");
 			decimal sizeBefore = size.Value;
