@@ -77,6 +77,8 @@ namespace ObbeTec.Controls
                 try
                 {
                 animation = new Thread(new ThreadStart(Run));
+                // A background thread: a running animation does not keep the program alive.
+                animation.IsBackground = true;
                 animation.Start();
                 }
                 catch (Exception x)
@@ -109,7 +111,7 @@ namespace ObbeTec.Controls
 
         /// <summary>
         /// Worker loop started by StartAnimation. It runs until StopAnimation aborts the thread and
-        /// redraws every 50 ms.
+        /// has the control redrawn every 50 ms.
         /// </summary>
         protected void Run()
         {
@@ -124,7 +126,9 @@ namespace ObbeTec.Controls
                 // With 11 images the order is 1, 2, …, 10, 9, …, 1, 2, … and the direction flips
                 // at 10 and at 1.
                 currentIndex = ((currentIndex % numImages) + durn);
-                Refresh();
+                // The frame is drawn on the UI thread; without a window there is nothing to draw.
+                if (IsHandleCreated)
+                    BeginInvoke(new MethodInvoker(Refresh));
                 if (currentIndex == 1)
                     durn = 1;
                 if (currentIndex == numImages-1)
@@ -148,7 +152,8 @@ namespace ObbeTec.Controls
 
 		public int ExpandedHeight 
 		{
-			get { return Height + this.expandedHeight; }
+			// While collapsed, the height saved for the next expand.
+			get { return Expanded ? Height : this.expandedHeight; }
 		}
 		public bool Expanded
 		{
@@ -374,6 +379,7 @@ namespace ObbeTec.Controls
 		public DefaultSplitter(int o)
 		{
 			Init();
+			this.Orientation = o;
 		}
 
 		public void Init()
@@ -478,6 +484,7 @@ namespace ObbeTec.Controls
         // resize event
 		protected override void OnResize(EventArgs e)
 		{
+			base.OnResize(e);
 			this.PerformLayout ();
 		}
 
@@ -526,10 +533,11 @@ namespace ObbeTec.Controls
         {
             Stream s = GetEmbeddedResourceStream(resourceName);
             if (s != null)
-                if (width > 0 && height > 0)
-                    return new Icon(s, width, height);
-                else
-                    return new Icon(s);
+                using (s)
+                    if (width > 0 && height > 0)
+                        return new Icon(s, width, height);
+                    else
+                        return new Icon(s);
             else
                 return null;
         }

@@ -151,7 +151,8 @@ namespace ObbeTec.Controls
 				
 				if (this._wasDrawn)
 				{
-					if (this.ProgressPanel.Width != this.DefaultWidth)
+					// Once the panel is at its width and drawn, the bar and the cancel icon show.
+					if (this.ProgressPanel.Width == this.DefaultWidth)
 					{
 						if (this._pbar.Visible == false)
 						{

@@ -23,6 +23,47 @@ namespace ObbeTec.Tests
 
 			bar.UpdateProgress(new ProgressInfo(0, 10, 1, false));
 			Assert.False(bar.CancelClicked);
+
+			// On a shown bar, the first run shows the bar and its cancel icon.
+			using (Form form = new Form())
+			{
+				ProgressStatusBar shown = new ProgressStatusBar { ShowPanels = true };
+				shown.Panels.Add(new StatusBarPanel());
+				shown.ProgressPanel = shown.Panels[0];
+				form.Controls.Add(shown);
+				form.Show();
+				TestHome.Pump();
+				shown.UpdateProgress(new ProgressInfo(0, 10, 1, false));
+				Assert.True(TestHome.Field<ProgressBar>(shown, "_pbar").Visible);
+			}
+		}
+
+		class WatchedAnimation : AnimatedStatus
+		{
+			public bool RefreshedOffTheWindowsThread;
+
+			public override void Refresh()
+			{
+				RefreshedOffTheWindowsThread |= InvokeRequired;
+				base.Refresh();
+			}
+		}
+
+		[Fact]
+		public void J21_AnimatedStatusRedrawsOnTheWindowsThreadAndKeepsNoProgramAlive()
+		{
+			using (Form form = new Form())
+			{
+				WatchedAnimation status = new WatchedAnimation();
+				form.Controls.Add(status);
+				form.Show();
+				status.StartAnimation();
+				Assert.True(TestHome.Field<System.Threading.Thread>(status, "animation").IsBackground);
+				for (int i = 0; i < 10; i++)
+					TestHome.Pump();
+				status.StopAnimation();
+				Assert.False(status.RefreshedOffTheWindowsThread);
+			}
 		}
 
 		[Fact]
@@ -33,6 +74,7 @@ namespace ObbeTec.Tests
 			int header = panel.Height;
 			panel.Height = 300;
 			Assert.Equal(header, panel.Height);
+			Assert.Equal(300, panel.ExpandedHeight);
 
 			panel.Expanded = true;
 			Assert.Equal(300, panel.Height);
