@@ -14,7 +14,9 @@ namespace ObbeTec.Plugins
 
 		public FHPluginManager()
 		{
-			new PluginCommon();
+			// The configuration is loaded, and saved at exit, once, by the first manager.
+			if (PluginCommon.Configuration == null)
+				new PluginCommon();
 			InitPlugin();
 		}
 
@@ -130,9 +132,9 @@ namespace ObbeTec.Plugins
 								{
 									Console.Out.WriteLine("Loading plugin of type {0}", t.FullName);
 									p = (IObbeTecPlugin)curassembly.CreateInstance(t.FullName);
+									pluginsByName.Add(p.GetProductName() + "." + p.GetProductVersion(), p);
 								}
 							}
-							pluginsByName.Add(p.GetProductName() + "." + p.GetProductVersion(), p);
 						}
 						catch (Exception e)
 						{

@@ -114,10 +114,11 @@ namespace ObbeTec.Plugins
 			{
 				filePath = ConfigurationPath;
 			}
-			Stream s = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write);
-			BinaryFormatter f = new BinaryFormatter();
-			f.Serialize(s, Configuration);
-			s.Close();
+			using (Stream s = File.Open(filePath, FileMode.Create, FileAccess.Write))
+			{
+				BinaryFormatter f = new BinaryFormatter();
+				f.Serialize(s, Configuration);
+			}
 		}
 
 		public static void LoadConfig()

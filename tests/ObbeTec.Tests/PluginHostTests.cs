@@ -27,6 +27,11 @@ namespace ObbeTec.Tests
 			item.PerformClick();
 			Assert.Single(main.pluginTabs.TabPages.Cast<PluginTabPage>(), p => p.ObbeTecPlugin == fontManager);
 			Assert.Same(fontManager, ((PluginTabPage)main.pluginTabs.SelectedTab).ObbeTecPlugin);
+
+			// Another manager keeps the configuration as the program holds it.
+			PluginCommon.Configuration.SetConfigValue("j19", "unsaved", 1);
+			new FHPluginManager().Dispose();
+			Assert.Equal(1, PluginCommon.Configuration.GetConfigValue("j19", "unsaved"));
 		}
 	}
 }
