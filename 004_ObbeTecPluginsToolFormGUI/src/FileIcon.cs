@@ -12,7 +12,8 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 
 		/// <summary>
 		/// Asks the shell for the icon of a path; for folders the path is blanked and only the
-		/// directory attribute is passed, so every folder gets the generic folder icon.
+		/// directory attribute is passed, so every folder gets the generic folder icon. The icon
+		/// returned is a copy that owns its handle.
 		/// </summary>
 		public static Icon GetIcon(string strPath, bool isFolder, bool bSmall, uint additionalFlags) {
       #region local hSmall, hLarge
@@ -38,13 +39,16 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
                                             isFolder ? dwFileAttributes : 0, 
                                             ref shfi, 
                                             (uint)Marshal.SizeOf(shfi.GetType()), 
-                                            flags|additionalFlags);
+                                            flags|additionalFlags|(isFolder ? WindowsAPI.SHGFI_USEFILEATTRIBUTES : 0));
 
       Console.WriteLine("{3}] {0}, {1}, {2}, {4}", shfi.hIcon, shfi.szDisplayName, shfi.szTypeName, strPath, result);
 			
 			// A zero handle means the shell found no icon, so null is returned instead.
-			if(shfi.hIcon != IntPtr.Zero)
-				return Icon.FromHandle(shfi.hIcon);
+			if(shfi.hIcon != IntPtr.Zero) {
+				Icon icon = (Icon) Icon.FromHandle(shfi.hIcon).Clone();
+				WindowsAPI.DestroyIcon(shfi.hIcon);
+				return icon;
+			}
 			return null;
       #endregion//local hSmall, hLarge
 		}

@@ -140,7 +140,7 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 		public void AddPanel(Panel newPanel) {
 			newPanel.Dock = DockStyle.Fill;
 			contentPanels.Add(newPanel);
-			panel.Controls.Add(newPanel);
+			pluginPanel.Controls.Add(newPanel);
 		}
 		public void HidePanels() {
 			HidePanels(null);
@@ -304,7 +304,7 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 																											mnuMinimizeToSysTray, 
                                                       miStartup,
 																											new IconMenuItem("-"), 
-                                                      new IconMenuItem((Image) FCCommon.GetEmbeddedIcon("Images.ObbetecExit.ico", 16, 16).ToBitmap(), "E&xit", new EventHandler(OnMenuExit), Shortcut.CtrlX)
+                                                      new IconMenuItem((Image) FCCommon.GetEmbeddedIcon("Images.ObbetecExit.ico", 16, 16).ToBitmap(), "E&xit", new EventHandler(OnMenuExit))
 																										});
 
 			mnuAbout = new IconMenuItem((Image) FCCommon.GetEmbeddedIcon("Images.ObbeTec.ico", 16, 16).ToBitmap(), "&About", new EventHandler(OnAboutClick));

@@ -74,8 +74,7 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
     private void SplashForm_Load(object sender, EventArgs e) {
       this.pictureBox1.BackgroundImage = FCCommon.GetEmbeddedImage("Images.splash_screen.png");
       // Width and height follow the image, plus room for the label docked at the bottom.
-      this.Width = pictureBox1.BackgroundImage.Width;
-      this.Height = pictureBox1.BackgroundImage.Height + label1.Height;
+      this.ClientSize = new Size(pictureBox1.BackgroundImage.Width, pictureBox1.BackgroundImage.Height + label1.Height);
     }
 		/// <summary>
 		/// Makes the window again. Under Mono a window first made without a control box gets a close

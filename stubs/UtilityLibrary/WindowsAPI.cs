@@ -335,6 +335,7 @@ namespace UtilityLibrary.Win32
 		public const uint SHGFI_LARGEICON = 0x000000000;
 		public const uint SHGFI_SMALLICON = 0x000000001;
 		public const uint SHGFI_ADDOVERLAYS = 0x000000020;
+		public const uint SHGFI_USEFILEATTRIBUTES = 0x000000010;
 		public const uint FILE_ATTRIBUTE_DIRECTORY = 0x00000010;
 		public const uint FILE_ATTRIBUTE_NORMAL = 0x00000080;
 
@@ -351,13 +352,15 @@ namespace UtilityLibrary.Win32
 		}
 
 		/// <summary>
-		/// Fills the display name, type name and icon of a path (a folder when the directory
-		/// attribute is given). The icon handle works with Icon.FromHandle.
+		/// Fills the display name, type name and icon of a path: of what the attributes say with
+		/// SHGFI_USEFILEATTRIBUTES, else of the file or folder found there. The icon handle works
+		/// with Icon.FromHandle and is freed with DestroyIcon.
 		/// </summary>
 		public static int SHGetFileInfo(string path, uint fileAttributes, ref SHFILEINFO info, uint size, uint flags)
 		{
-			bool isFolder = (fileAttributes & FILE_ATTRIBUTE_DIRECTORY) != 0 || Directory.Exists(path);
-			if (!isFolder && !File.Exists(path))
+			bool useAttributes = (flags & SHGFI_USEFILEATTRIBUTES) != 0;
+			bool isFolder = useAttributes ? (fileAttributes & FILE_ATTRIBUTE_DIRECTORY) != 0 : Directory.Exists(path);
+			if (!useAttributes && !isFolder && !File.Exists(path))
 				return 0;
 			if ((flags & SHGFI_DISPLAYNAME) != 0)
 				info.szDisplayName = path.Length == 0 ? "Folder" : Path.GetFileName(path.TrimEnd('/', '\\'));
@@ -370,6 +373,14 @@ namespace UtilityLibrary.Win32
 				info.hIcon = list.IconHandle(info.iIcon);
 			}
 			return 1;
+		}
+
+		// An icon handle here is the GDI+ bitmap that Bitmap.GetHicon makes.
+		[DllImport("gdiplus.dll")] static extern int GdipDisposeImage(IntPtr image);
+
+		public static bool DestroyIcon(IntPtr hIcon)
+		{
+			return GdipDisposeImage(hIcon) == 0;
 		}
 		#endregion
 	}

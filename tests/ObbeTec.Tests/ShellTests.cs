@@ -153,6 +153,11 @@ namespace ObbeTec.Tests
 			string file = TestHome.CopyFont("DejaVuSans.ttf", TestHome.Folder("j22"), "icon.ttf");
 			Assert.Equal(SystemInformation.SmallIconSize, FileIcon.GetIcon(file, false, true).Size);
 			Assert.Equal(SystemInformation.IconSize, FileIcon.GetIcon(Path.GetDirectoryName(file), true, false).Size);
+
+			// The main window holds a panel that a plug-in embeds.
+			Panel embedded = new Panel();
+			TestHome.MainWindow.AddPanel(embedded);
+			Assert.Same(TestHome.MainWindow.pluginPanel, embedded.Parent);
 		}
 	}
 }

@@ -78,8 +78,8 @@ namespace ObbeTec.Tests
 
 		/// <summary>
 		/// Runs the program as its users start it, from its folder (the tests' own, which holds it and
-		/// its plug-in), and ends it with File > Exit (Ctrl+X) once its window is shown. Returns what
-		/// it printed.
+		/// its plug-in), and ends it with File > Exit (Alt+F, X) once its window is shown; Ctrl+X,
+		/// which the text boxes take for Cut, must not end it. Returns what it printed.
 		/// </summary>
 		public static string RunProgram()
 		{
@@ -89,12 +89,22 @@ namespace ObbeTec.Tests
 			{
 				System.Threading.Tasks.Task<string> output = program.StandardOutput.ReadToEndAsync();
 				// its window is the one of that title that was not there before (this test host has one)
+				bool cut = false, endedByCut = false;
 				for (int i = 0; i < 60 && !program.WaitForExit(1000); i++)
 					foreach (string window in Xdotool(title).Split('\n'))
 						if (window.Length > 0 && Array.IndexOf(others, window) < 0)
-							Xdotool("key --window " + window + " ctrl+x");
+						{
+							if (!cut)
+							{
+								cut = true;
+								Xdotool("key --window " + window + " ctrl+x");
+								endedByCut = program.WaitForExit(2000);
+							}
+							Xdotool("key --window " + window + " alt+f x");
+						}
 				if (!program.HasExited)
 					program.Kill();
+				Xunit.Assert.False(endedByCut, "Ctrl+X ended the program");
 				return output.Result;
 			}
 		}
