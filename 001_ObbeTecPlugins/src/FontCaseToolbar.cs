@@ -336,6 +336,7 @@ namespace ObbeTec.Plugins
 					// Any failure to start the browser is swallowed, so a click that cannot open
 					// the site does nothing visible.
 					website.Start();
+					website.Dispose();
 				}
 				catch{}
 			}

@@ -41,9 +41,11 @@ namespace MoleZip
 			entry.ExtractToFile(destFile);
 		}
 
+		/// <summary>Closes the archive, if one was opened.</summary>
 		public void Close()
 		{
-			_archive.Dispose();
+			if (_archive != null)
+				_archive.Dispose();
 			_archive = null;
 		}
 

@@ -60,6 +60,10 @@ namespace ObbeTec.Tests
 			TestHome.CopyFont("DejaVuSerif-Bold.ttf", folder, "serif-bold.ttf");
 			TestHome.CopyFont("DejaVuSansMono-Bold.ttf", folder, "mono-bold.otf");
 			File.WriteAllText(Path.Combine(folder, "notes.ttf"), "not a font");
+			// A file whose tables read, but that does not load (it has no head table), is left out each time.
+			byte[] noHead = File.ReadAllBytes(TestHome.MakeFont("DejaVuSans.ttf", folder, "nohead.ttf", "Nohead"));
+			noHead[TestHome.TableEntry(noHead, "head") + 1] = (byte)'f';
+			File.WriteAllBytes(Path.Combine(folder, "nohead.ttf"), noHead);
 
 			Directory.CreateDirectory(Path.Combine(folder, "sub"));
 			TestHome.CopyFont("DejaVuSans-Bold.ttf", Path.Combine(folder, "sub"), "sub-bold.ttf");
@@ -107,7 +111,33 @@ namespace ObbeTec.Tests
 			Assert.Contains("DejaVu Serif", faces(FontFamily.Roman));
 			Assert.DoesNotContain("DejaVu Sans", faces(FontFamily.Roman));
 			Assert.Contains("DejaVu Sans Mono", faces(FontFamily.Modern));
+			Assert.DoesNotContain("DejaVu Sans Mono", faces(FontFamily.Swiss));
 			Assert.NotEmpty(pitches.Category2MemberList);
+		}
+
+		[Fact]
+		public void J4_CharacterSetsAndLicenceAreReadFromTheOS2TableOfAnyVersion()
+		{
+			// DejaVu Sans covers code page 1258 (bit 8 of the range).
+			Show("Installed");
+			CharsetCategorizer sets = new CharsetCategorizer();
+			Assert.Contains("Vietnamese", sets.GetCategories(Rows.Single(f => f.ToString() == "DejaVu Sans, Book")).Cast<string>());
+
+			// Version 4 of the table is read as version 1; fsType 2 is a restricted licence; bit 16 is code page 874.
+			string path = TestHome.MakeFont("DejaVuSerif.ttf", TestHome.Folder("j4 os2"), "os2.ttf", "Osfour");
+			byte[] font = File.ReadAllBytes(path);
+			int entry = TestHome.TableEntry(font, "OS/2");
+			int os2 = font[entry + 8] << 24 | font[entry + 9] << 16 | font[entry + 10] << 8 | font[entry + 11];
+			font[os2 + 1] = 4;
+			font[os2 + 9] = 2;
+			font[os2 + 79] |= 1;
+			File.WriteAllBytes(path, font);
+			FontCase read = FontCase.FromFile(path, FontCase.InstanceType.Private);
+			Assert.Equal("PfEd", read.Vendor);
+			Assert.Equal(FontWeight.FW_NORMAL, read.Weight);
+			Assert.Equal(FontEmbeddingLicense.Restricted, read.EmbeddingLicense);
+			Assert.Contains("Thai", sets.GetCategories(read).Cast<string>());
+			Assert.DoesNotContain("Vietnamese", sets.GetCategories(read).Cast<string>());
 		}
 
 		[Fact]
@@ -124,6 +154,25 @@ namespace ObbeTec.Tests
 			TestHome.Call(find, "OnKeyDown", new KeyEventArgs(Keys.Enter));
 			TestHome.Pump();
 			Assert.Equal(4, List.Items.Count);
+
+			// A filter paused while it reports its progress waits until it is resumed, then finishes.
+			FontCaseListBox filtered = new FontCaseListBox();
+			FontCaseListPopulator populator = null;
+			int finishedRows = -1;
+			populator = new FontCaseListPopulator(filtered, "", null, new ArrayList(Rows), false, (fonts, reload) => finishedRows = filtered.Items.Count);
+			System.Threading.Timer resume = null;
+			EventHandler pause = delegate
+			{
+				if (resume == null)
+				{
+					populator.Pause();
+					resume = new System.Threading.Timer(state => populator.Resume(), null, 300, System.Threading.Timeout.Infinite);
+				}
+			};
+			PluginCommon.UpdateProgress += pause;
+			try { populator.Start(); }
+			finally { PluginCommon.UpdateProgress -= pause; }
+			Assert.Equal(4, finishedRows);
 		}
 
 		[Fact]
@@ -190,6 +239,9 @@ namespace ObbeTec.Tests
 			view.CellSize = 80;
 			TestHome.Call(view, "trackBar2_Scroll", view, EventArgs.Empty);
 			Assert.Equal(80, panel.CellRectangle.Width);
+			// Before any font is shown, the size slider sizes only the cells.
+			using (CharView blank = new CharView())
+				TestHome.Call(blank, "trackBar2_Scroll", blank, EventArgs.Empty);
 
 			TestHome.Pump();
 			Cursor.Position = panel.PointToScreen(new System.Drawing.Point(5, 5));

@@ -87,7 +87,11 @@ namespace ObbeTec.Tests
 			Assert.False(File.Exists(Path.Combine(TestHome.Fonts, "Delins.ttf")));
 			Assert.Null(FontsKeyValue("Delins Sans (True Type)"));
 			Assert.True(FontCase.UninstallBeforeDeleting);
-			File.Delete(Path.Combine(PluginCommon.FontsBackupFolder, "Delins.ttf"));
+			// The file that uninstalling moved to the backup folder is the one deleted.
+			string backup = Path.Combine(PluginCommon.FontsBackupFolder, "Delins.ttf");
+			bool left = File.Exists(backup);
+			File.Delete(backup);
+			Assert.False(left);
 		}
 	}
 }

@@ -49,11 +49,13 @@ namespace ObbeTec.Tests
 			FolderListNode folder = DesktopFolder("j3 tree");
 			Assert.Equal("j3 tree : 2 fonts", folder.Text);
 
-			// Chosen in the tree, the folder goes into the history; chosen there, its fonts load.
+			// Chosen in the tree, the folder goes into the history and its fonts load; chosen there, they load too.
 			tree.SelectedNode = folder;
 			TestHome.Pump();
 			ComboBox history = TestHome.Field<ComboBox>(TestHome.FontManager, "cmbHistory");
 			Assert.Equal(folder.FullPath, history.Text);
+			Assert.Equal(new[] { "a.ttf", "b.otf" }, TestHome.List.Items.Cast<FontCaseListBoxItem>().Select(i => Path.GetFileName(i.FontCase.FilePath)).OrderBy(n => n));
+			FontManagerTests.Show("Installed");
 			TestHome.Call(history, "OnDropDown", System.EventArgs.Empty);
 			history.SelectedIndex = history.Items.IndexOf(folder.FullPath);
 			TestHome.Call(history, "OnSelectionChangeCommitted", System.EventArgs.Empty);
@@ -114,6 +116,7 @@ namespace ObbeTec.Tests
 			Menu(tree, folder, "Create new folder");
 			FolderListNode created = Node(folder.Nodes, "New Folder");
 			Assert.True(Directory.Exists(created.FullPath));
+			Assert.Same(created, tree.SelectedNode);
 
 			TestHome.Call(tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(created, "Renamed"));
 			Assert.Equal("Renamed", created.Name);
@@ -123,6 +126,17 @@ namespace ObbeTec.Tests
 			Menu(tree, created, "Delete");
 			Assert.False(Directory.Exists(Path.Combine(folder.FullPath, "Renamed")));
 			Assert.DoesNotContain(created, folder.Nodes.Cast<TreeNode>());
+
+			// Without a folder, Delete does nothing; a folder that cannot be deleted whole (it holds a
+			// name that is not UTF-8) keeps its node.
+			tree.SelectedNode = null;
+			tree.ContextMenu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Delete").PerformClick();
+			TestHome.Sh("mkdir ~/Desktop/j14\\ tree/stuck && touch ~/Desktop/j14\\ tree/stuck/$(printf 'bad\\377')");
+			Menu(tree, folder, "Refresh");
+			TestHome.AnswerMessageBoxes(DialogResult.Yes);
+			Menu(tree, Node(folder.Nodes, "stuck"), "Delete");
+			TestHome.Sh("rm -r ~/Desktop/j14\\ tree/stuck");
+			Assert.Contains("Failed to delete " + new DirectoryInfo(Node(folder.Nodes, "stuck").FullPath).FullName, PluginCommon.ErrorLogContents);
 
 			File.Copy(Path.Combine(folder.FullPath, "a.ttf"), Path.Combine(folder.FullPath, "sub", "c.ttf"));
 			Menu(tree, folder, "Refresh");

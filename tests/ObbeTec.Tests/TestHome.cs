@@ -128,6 +128,13 @@ namespace ObbeTec.Tests
 			return System.Diagnostics.Process.Start(start);
 		}
 
+		/// <summary>Runs a shell command line in the tests' folder.</summary>
+		public static void Sh(string command)
+		{
+			using (System.Diagnostics.Process sh = Start("sh", "-c \"" + command + "\""))
+				sh.WaitForExit();
+		}
+
 		public static string Xdotool(string arguments)
 		{
 			using (System.Diagnostics.Process xdotool = Start("timeout", "30 xdotool " + arguments))
@@ -233,6 +240,15 @@ namespace ObbeTec.Tests
 			string path = Path.Combine(folder, fileName);
 			File.WriteAllBytes(path, font);
 			return path;
+		}
+
+		/// <summary>Where the directory entry of a font file's table begins: its tag, checksum, offset and length.</summary>
+		public static int TableEntry(byte[] font, string tag)
+		{
+			for (int entry = 12; entry < 12 + 16 * (font[4] << 8 | font[5]); entry += 16)
+				if (System.Text.Encoding.ASCII.GetString(font, entry, 4) == tag)
+					return entry;
+			throw new ArgumentException("No " + tag + " table");
 		}
 
 		/// <summary>Answers the next message boxes the program shows, in turn, as the user would.</summary>

@@ -52,6 +52,8 @@ namespace ObbeTec.Tests
 			Assert.Equal(1, PrintedPages(list));
 			list.PreviewSize = 150;
 			list.RemeasureAll();
+			// Another list (here one already gone) prints nothing onto this list's pages.
+			new FontCaseListBox().Dispose();
 			int all = PrintedPages(list);
 			Assert.True(all > 1);
 
@@ -75,13 +77,15 @@ namespace ObbeTec.Tests
 				archive.CreateEntryFromFile(zipped, "zipped.ttf");
 			string broken = Path.Combine(folder, "broken.zip");
 			File.WriteAllText(broken, "not a zip");
+			string dropped = TestHome.Folder("j12 folder");
+			TestHome.MakeFont("DejaVuSansMono.ttf", dropped, "folder.ttf", "Foldrd");
 
 			FontCaseListBox list = List;
-			DataObject data = new DataObject(DataFormats.FileDrop, new[] { one, two, zip, broken });
+			DataObject data = new DataObject(DataFormats.FileDrop, new[] { one, two, zip, broken, dropped });
 			TestHome.Call(list, "OnDragDrop", new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
 			TestHome.Pump();
 			Assert.Equal("Drag-'n-Drop", TestHome.Field<ComboBox>(TestHome.FontManager, "cmbHistory").Text);
-			Assert.Equal(new[] { "Droppd Sans, Book", "Droppd Serif, Book", "Zipped Sans Mono, Book" }, list.Items.Cast<FontCaseListBoxItem>().Select(i => i.FontCase.ToString()).OrderBy(s => s, StringComparer.Ordinal));
+			Assert.Equal(new[] { "Droppd Sans, Book", "Droppd Serif, Book", "Foldrd Sans Mono, Book", "Zipped Sans Mono, Book" }, list.Items.Cast<FontCaseListBoxItem>().Select(i => i.FontCase.ToString()).OrderBy(s => s, StringComparer.Ordinal));
 			Assert.True(File.Exists(Path.Combine(PluginCommon.UserFontsTempFolder, "zipped.ttf")));
 			Assert.Contains("Failed to read the zip file", PluginCommon.ErrorLogContents);
 

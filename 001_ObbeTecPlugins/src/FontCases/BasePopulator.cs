@@ -64,8 +64,8 @@ namespace ObbeTec.Plugins.FontCases
 
 		public bool IsAlive
 		{
-			// False once the job is stopped, paused or cancelled. Run polls this value and breaks
-			// out of its loop.
+			// False once the job is stopped, paused or cancelled. Run polls this value: a paused job
+			// waits in its loop until Resume, a stopped or cancelled one breaks out of it.
 			get { return !dead && !pause && !Progress.Canceled; }
 		}
 		public void Pause()
@@ -142,6 +142,12 @@ namespace ObbeTec.Plugins.FontCases
 
 			for (int i = 0; i < numFonts; i++)
 			{
+				// Run works on the UI thread, so a paused job keeps its messages coming while it waits.
+				while (pause && !dead && !Progress.Canceled)
+				{
+					System.Windows.Forms.Application.DoEvents();
+					Thread.Sleep(10);
+				}
 				if (!IsAlive)
 					break;
 

@@ -41,6 +41,9 @@ namespace ObbeTec.Plugins.FontCases
 				{
 					components.Dispose();
 				}
+				// The view's own clone of the font holds a GDI font of its own.
+				if(_font != null)
+					_font.DestroyFontHandle();
 			}
 			base.Dispose( disposing );
 		}
@@ -161,8 +164,12 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			get { return trackBar2.Value; }
 			// Out-of-range sizes are clamped to the track bar's 30 to 150 range instead of
-			// throwing.
-			set { trackBar2.Value = Math.Min(Math.Max(value, trackBar2.Minimum), trackBar2.Maximum); }
+			// throwing. The cells follow, as they do when the track bar is dragged.
+			set
+			{
+				trackBar2.Value = Math.Min(Math.Max(value, trackBar2.Minimum), trackBar2.Maximum);
+				UpdateCellRectangle();
+			}
 		}
 
 		#endregion
@@ -184,7 +191,9 @@ namespace ObbeTec.Plugins.FontCases
 			//update the cell size
 			charPanel.CellRectangle = new Rectangle(0, 0, CellSize, CellSize);
 
-			//resize the font
+			//resize the font, once there is one
+			if (charPanel.FontCase == null)
+				return;
 			charPanel.FontCase.Height = CellSize - charPanel.SmallFont.Height * 2;
 			charPanel.FontCase.RecreateFontHandle();
 			charPanel.Invalidate();

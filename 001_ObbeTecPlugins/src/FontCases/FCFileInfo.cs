@@ -30,8 +30,8 @@ namespace ObbeTec.Plugins.FontCases
 		Regular	=				0x00000040,
 		NonNegative_AC	=		0x00010000,
 		PostScript_OpenType=	0x00020000,
-		Multiple_Master	=		0x00040000,
-		Multiple_Master_Instance=0x00080000,
+		TrueType_OpenType	=	0x00040000,
+		Multiple_Master	=		0x00080000,
 		Type_1	=				0x00100000,
 		With_Digital_Signature=	0x00200000
 	};
@@ -191,12 +191,12 @@ namespace ObbeTec.Plugins.FontCases
 		Baltic = 0x80,
 		//
 		// Summary:
-		//     (Byte 1, Bit 0) 1252 ANSI 
-		AltANSI = 0xFF00,
+		//     (Byte 1, Bit 0) 1258 Vietnamese
+		Vietnamese = 0x100,
 		//
 		// Summary:
-		//     (Byte 2, Bit 0) 874 Vietnamese
-		Vietnamese = 0x10000,
+		//     (Byte 2, Bit 0) 874 Thai
+		Thai = 0x10000,
 		//
 		// Summary:
 		//     (Byte 3, Bit 1) JIS/Japan
@@ -312,9 +312,9 @@ namespace ObbeTec.Plugins.FontCases
 		/// set.
 		/// </summary>
 		Installable		=0x0000,
-		Restricted		=0x0001,
-		PreviewAndPrint	=0x0002,
-		Editable		=0x0004,
+		Restricted		=0x0002,
+		PreviewAndPrint	=0x0004,
+		Editable		=0x0008,
 		NoSubsetting	=0x0100,
 		BitmapsOnly		=0x0200,
 	}

@@ -18,10 +18,10 @@ namespace ObbeTec.Plugins.FontCases
 
 			list = new ArrayList(4);
 			
-			// Adds the enum value itself, not its name; any value sharing a bit with the font's
-			// family matches, so one font can join several families.
+			// Adds the enum value itself, not its name. Families are numbers in the high nibble,
+			// not bits, so a font joins the one family it has.
 			foreach (FontFamily family in Enum.GetValues(fc.Family.GetType()))
-				if ( ((byte)fc.Family & (byte)family)!=0)
+				if (family != FontFamily.Any && fc.Family == family)
 					list.Add(family);
 			
 			return list;

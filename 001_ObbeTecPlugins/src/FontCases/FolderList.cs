@@ -105,7 +105,7 @@ namespace ObbeTec.Plugins.FontCases
 			specialFolders.Add("My Computer", WindowsAPI.FolderID.DRIVES);
 
 			string desktopPath = WindowsAPI.GetPathToSpecialFolder(WindowsAPI.FolderID.PROFILE);
-			specialFolders.Add(desktopPath, WindowsAPI.FolderID.DRIVES);
+			specialFolders.Add(desktopPath, WindowsAPI.FolderID.PROFILE);
 			specialFolders.Add(desktopPath + @"\PrintHood", WindowsAPI.FolderID.PRINTERS);
 			specialFolders.Add(desktopPath + @"\NetHood", WindowsAPI.FolderID.NETWORK);
 			specialFolders.Add(desktopPath + @"\Start Menu", WindowsAPI.FolderID.STARTMENU);
@@ -589,14 +589,16 @@ namespace ObbeTec.Plugins.FontCases
 
 					try
 					{
+						// Expanding fills the node's children from disk anew, so it is done before the
+						// folder and its node are made.
+						if (!currentNode.IsExpanded)
+							currentNode.Expand();
 						Directory.CreateDirectory(newFolder);
 						if (Directory.Exists(newFolder))
 						{
 							FolderListNode nn = new FolderListNode(Path.GetFileName(newFolder), true, sysImageList.IconIndex(newFolder, true, ShellIconStateConstants.su_image, PathToFolderId(newFolder)), sysStateImageList.IconIndex(newFolder, true, ShellIconStateConstants.su_openimage, PathToFolderId(newFolder)));
 							nn.FullPath = newFolder;
 							currentNode.Nodes.Add(nn);
-							if (!currentNode.IsExpanded)
-								currentNode.Expand();
 							this.SelectedNode = nn;
 							nn.BeginEdit();
 						}
@@ -614,6 +616,8 @@ namespace ObbeTec.Plugins.FontCases
 		private void ctxDelete_Click(object sender, EventArgs e)
 		{
 			FolderListNode node = FocusedNode;
+			if (node == null)
+				return;
 			DirectoryInfo dir = new DirectoryInfo(node.FullPath);
 			// Asks for confirmation only when the folder is not empty. An empty folder is deleted
 			// straight away.
@@ -621,8 +625,16 @@ namespace ObbeTec.Plugins.FontCases
 				return;
 
 			// Deletes recursively, then moves the selection to the parent before the node is
-			// removed.
-			dir.Delete(true);
+			// removed. A folder that cannot be deleted keeps its node.
+			try
+			{
+				dir.Delete(true);
+			}
+			catch (Exception m)
+			{
+				PluginCommon.AddErrorEntry("Failed to delete " + dir.FullName + " because " + m.Message, ErrorSeverity.Error);
+				return;
+			}
 			this.SelectedNode = node.Parent;
 			node.Remove();
 		}

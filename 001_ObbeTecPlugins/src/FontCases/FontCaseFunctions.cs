@@ -54,10 +54,9 @@ namespace ObbeTec.Plugins.FontCases
 		}
 
 		/// <summary>
-		/// The pattern is not anchored, so a name that only contains one of these extensions also
-		/// matches, as "a.ttf.bak" or "x.fonts".
+		/// The name must end in one of these extensions, so "a.ttf.bak" or "x.fonts" do not match.
 		/// </summary>
-		public static Regex loadableFontExtPattern = new Regex(@"\.(fon|fot|ttf|otf)", RegexOptions.Compiled|RegexOptions.IgnoreCase|RegexOptions.Singleline);
+		public static Regex loadableFontExtPattern = new Regex(@"\.(fon|fot|ttf|otf)$", RegexOptions.Compiled|RegexOptions.IgnoreCase|RegexOptions.Singleline);
 
 		public static bool IsFileLoadableFont(string fileName)
 		{
@@ -98,7 +97,8 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			RegistryKey rk = GetCurrentWindowsLocalMachineRegKey(false);
 			// This throws a NullReferenceException if neither CurrentVersion key could be opened.
-			return rk.OpenSubKey("Fonts", writeAccess);
+			using (rk)
+				return rk.OpenSubKey("Fonts", writeAccess);
 		}
 		
 		public static RegistryKey GetCurrentWindowsLocalMachineRegKey(bool writeAccess)
@@ -142,13 +142,16 @@ namespace ObbeTec.Plugins.FontCases
 
 				foreach(string s in names)
 				{
-					// Registry values hold paths relative to the fonts folder. A value that
-					// already holds a full path still gets the folder put in front of it.
-					filePath = sysDir + (string)rk.GetValue(s);
+					// Registry values hold paths relative to the fonts folder, or a full path
+					// for a font installed elsewhere.
+					filePath = (string)rk.GetValue(s);
+					if (!Path.IsPathRooted(filePath))
+						filePath = sysDir + filePath;
 					
 					fc = FontCase.FromFile(filePath, FontCase.InstanceType.Installed);
 					if (fc != null) list.Add(fc);
 				}
+				rk.Close();
 
 				FontCase.AllLoadedFonts.CountInstalled = list.Count;
 				// CountDifference ends up as its old value plus the number of fonts this pass

@@ -35,7 +35,7 @@ namespace ObbeTec.Plugins.FontCases
 		#region Fields (16) 
 		protected	static Font	smallFont									= new Font("Tahoma", 7.25f);
 		protected	static FCPrintPreview printPreviewDialog	= new FCPrintPreview();
-		protected	static PrintDocument printDoc					= new PrintDocument();
+		protected	PrintDocument printDoc							= new PrintDocument();
 		protected	static PrinterSettings printerSett			= new PrinterSettings();
 		protected DrawTextFormatFlags textFlags					= DrawTextFormatFlags.DT_SINGLELINE | DrawTextFormatFlags.DT_EXTERNALLEADING;
 		protected int	x_offset																= 0;
@@ -350,6 +350,8 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			FontCase fc						= item.FontCase;
 			Pen p							= null;
+			// A printed page is not scrolled: only the screen takes the horizontal scroll position.
+			int x_offset					= isPrinting ? 0 : this.x_offset;
 			// The border is one screen pixel scaled to the device and rounded. At a ratio of 6.25
 			// that gives 6.
 			int borderWidth					= (int)(1 * dpiRatioY + 0.5);
@@ -839,14 +841,14 @@ namespace ObbeTec.Plugins.FontCases
 
 				foreach (string file in data)
 				{
-					// Anything that can be loaded as a font goes in directly. Otherwise the file
-					// is handled as a zip archive only when its name matches.
-					if (FontCaseFunctions.IsFileLoadableFont(file))	// check regardless of filesystem
+					// Anything that can be loaded as a font, and a folder, goes in directly. Otherwise
+					// the file is handled as a zip archive only when its name matches.
+					if (FontCaseFunctions.IsFileLoadableFont(file) || Directory.Exists(file))	// check regardless of filesystem
 					{
 						fileList.Add(file);
 					} else if (regex.IsMatch(file)) {
+						ZipFileClass z					= new ZipFileClass();
 						try {
-							ZipFileClass z				= new ZipFileClass();
 							z.Open(file, false);
 							IRecordsEnumerator re		= z.Enumerate();
 
@@ -901,9 +903,10 @@ namespace ObbeTec.Plugins.FontCases
 							pi.Val						= pi.Max;	// done unzipping
 							PluginCommon.RaiseUpdateProgress(pi);
 
-							z.Close();
 						} catch (Exception ex) {
 							PluginCommon.AddErrorEntry("Failed to read the zip file: " + ex.Message, ErrorSeverity.Severe);
+						} finally {
+							z.Close();
 						}
 					}
 

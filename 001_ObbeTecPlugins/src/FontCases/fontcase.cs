@@ -254,7 +254,7 @@ namespace ObbeTec.Plugins.FontCases
 					WindowsCharSet = FontWindowsCharSet.Symbol;			
 				else if ( ( ( UInt64 ) value & 1UL << 0 ) > 0 )
 					WindowsCharSet = FontWindowsCharSet.Default;
-				else if ( ( ( UInt64 ) value & 1UL << 16 ) > 0 )
+				else if ( ( ( UInt64 ) value & 1UL << 8 ) > 0 )
 					WindowsCharSet = FontWindowsCharSet.Vietnamese;
 				else if ( ( ( UInt64 ) value & 1UL << 4 ) > 0 )
 					WindowsCharSet = FontWindowsCharSet.Turkish;
@@ -480,8 +480,7 @@ namespace ObbeTec.Plugins.FontCases
 				_metric = value;
 				if ( value != null )
 				{
-					// Family and Pitch each write the whole lfPitchAndFamily byte, so whichever is
-					// set last determines the stored value.
+					// Family and Pitch each write their own bits of the lfPitchAndFamily byte.
 					Family = ( FontFamily ) ( Byte ) ( value.tmPitchAndFamily & 0xF0 );
 					// Type flags are OR-ed in and never cleared by this setter.
 					Type |= ( FontType ) value.ntmFlags;
@@ -496,7 +495,7 @@ namespace ObbeTec.Plugins.FontCases
 			set
 			{
 				_pitch = value;
-				LogFont.lfPitchAndFamily = (byte) ( ( byte ) ( ( byte ) value & 3 ) );
+				LogFont.lfPitchAndFamily = (byte) ( ( LogFont.lfPitchAndFamily & 0xF0 ) | ( ( byte ) value & 3 ) );
 			}
 			get { return _pitch; }
 		}
@@ -506,7 +505,8 @@ namespace ObbeTec.Plugins.FontCases
 			set
 			{
 				_family = value;
-				LogFont.lfPitchAndFamily = (Byte)((Byte)value << 4);
+				// FontFamily values already stand in the high nibble.
+				LogFont.lfPitchAndFamily = (Byte)((LogFont.lfPitchAndFamily & 0x0F) | (Byte)value);
 			}
 			get { return _family; }
 		}
@@ -625,7 +625,7 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			if ( FontHandle != IntPtr.Zero )
 				WindowsAPI.DeleteObject( FontHandle );
-
+			_fontHandle = IntPtr.Zero;
 		}
 
 		public void RecreateFontHandle()
@@ -807,6 +807,7 @@ namespace ObbeTec.Plugins.FontCases
 				if ( enumerated.Count < 1 )
 				{
 					PluginCommon.AddErrorEntry("Failed to enumerate " + fc.Name + " into memory", ErrorSeverity.Important );
+					fc.Dispose();
 					return null;
 				}
 			}
@@ -830,6 +831,7 @@ namespace ObbeTec.Plugins.FontCases
 			if ( !foundMatch )
 			{
 				Console.Error.WriteLine("Bad enumeration matches for {0}", fc.Name);
+				fc.Dispose();
 				return null;
 			}
 
@@ -888,7 +890,7 @@ namespace ObbeTec.Plugins.FontCases
 						return null;
 					}
 					fc.Type |= FontType.PostScript_OpenType;
-					fc.FontFileType |= ObbeTec.Plugins.FontCases.FontFileType.Raster;
+					fc.FontFileType |= ObbeTec.Plugins.FontCases.FontFileType.OpenType;
 				}
 				else
 				{
@@ -939,6 +941,7 @@ namespace ObbeTec.Plugins.FontCases
 				}
 				else if ( fc.FontResourceManager.AddFont( loadInstanceAs, fc.FilePath ) == 0 )
 				{
+					RemoveFromCache( fc, true );
 					fc.Dispose();
 					fc = null;
 				}
@@ -1114,21 +1117,22 @@ namespace ObbeTec.Plugins.FontCases
 
 
 			// create a regkey about it
-			RegistryKey ourRoot = FontCaseFunctions.GetCurrentWindowsLocalMachineRegKey(false);
-			RegistryKey fontRoot = ourRoot.OpenSubKey("Fonts", true);
-
-			// don't forget to change it in UnInstall when you are changing them here!
-			string fontKey = fc.FullName + " (True Type)";
-			if ( fontRoot.GetValue(fontKey, null) == null )
+			using ( RegistryKey ourRoot = FontCaseFunctions.GetCurrentWindowsLocalMachineRegKey(false) )
+			using ( RegistryKey fontRoot = ourRoot.OpenSubKey("Fonts", true) )
 			{
-				// create new regkey
-				fontRoot.SetValue(fontKey, desto.Name);
-			}
-			else
-			{
-				// The file has already been copied by this point, so this throw leaves the copy in
-				// the Fonts folder.
-				throw new Exception("A registry key with name '" + fontKey + "' already exists. Cannot install.");
+				// don't forget to change it in UnInstall when you are changing them here!
+				string fontKey = fc.FullName + " (True Type)";
+				if ( fontRoot.GetValue(fontKey, null) == null )
+				{
+					// create new regkey
+					fontRoot.SetValue(fontKey, desto.Name);
+				}
+				else
+				{
+					// The file has already been copied by this point, so this throw leaves the copy in
+					// the Fonts folder.
+					throw new Exception("A registry key with name '" + fontKey + "' already exists. Cannot install.");
+				}
 			}
 
 			// Unloading the current resource first matters here. AddPublicFont throws unless the
@@ -1236,30 +1240,32 @@ namespace ObbeTec.Plugins.FontCases
 			fc.FontResourceManager.AddFont( tpe, desto.FullName );
 
 			// delete regkey
-			RegistryKey ourRoot = FontCaseFunctions.GetCurrentWindowsLocalMachineRegKey(false);
-			RegistryKey fontRoot = ourRoot.OpenSubKey("Fonts", true);
-			// don't forget to change it in Install when you are changing them here!
-			string fontKey = fc.FullName + " (True Type)";
-			
-			// we might have to search more thoroughly, since registry ain't as flat as we'd like it to
-			if ( fontRoot.GetValue(fontKey, null) == null )
+			using ( RegistryKey ourRoot = FontCaseFunctions.GetCurrentWindowsLocalMachineRegKey(false) )
+			using ( RegistryKey fontRoot = ourRoot.OpenSubKey("Fonts", true) )
 			{
-				string[] names = fontRoot.GetValueNames();
-				for ( int i = 0; i < names.Length; i++ )
+				// don't forget to change it in Install when you are changing them here!
+				string fontKey = fc.FullName + " (True Type)";
+			
+				// we might have to search more thoroughly, since registry ain't as flat as we'd like it to
+				if ( fontRoot.GetValue(fontKey, null) == null )
 				{
-					string regName = names[i];
-					string val = (string)fontRoot.GetValue(regName);
-					// we only care about the file name, not the path leading to it.
-					if ( val.Equals(fi.Name) )
+					string[] names = fontRoot.GetValueNames();
+					for ( int i = 0; i < names.Length; i++ )
 					{
-						fontKey = regName;
-						break;
+						string regName = names[i];
+						string val = (string)fontRoot.GetValue(regName);
+						// we only care about the file name, not the path leading to it.
+						if ( val.Equals(fi.Name) )
+						{
+							fontKey = regName;
+							break;
+						}
 					}
 				}
-			}
 
-			// With throwOnMissingValue set to true, this throws if neither lookup found a value.
-			fontRoot.DeleteValue(fontKey, true);
+				// With throwOnMissingValue set to true, this throws if neither lookup found a value.
+				fontRoot.DeleteValue(fontKey, true);
+			}
 			
 			if( notifyOS )
 				FontCaseFunctions.SendFontsChangedNotification();
@@ -1293,8 +1299,12 @@ namespace ObbeTec.Plugins.FontCases
 					FileInfo fi = new FileInfo(fc.FilePath);
 					if ( fi.Exists )
 					{
+						// Uninstalling moves the file to the backup folder, and that file is deleted.
 						if ( fc.IsInstalledInstance && fc.IsInstalled )
+						{
 							fc.Uninstall(false);
+							fi = new FileInfo(fc.FilePath);
+						}
 
 						// Clears attributes such as read-only so File.Delete does not fail on
 						// them. A failure here is ignored and left to Delete.
@@ -1334,7 +1344,8 @@ namespace ObbeTec.Plugins.FontCases
 			try
 			{ 
 				// Installed-type managers do nothing on dispose. Private and public loads are
-				// removed, and errors are logged, not thrown.
+				// removed, and errors are logged, not thrown. The GDI font goes too.
+				DestroyFontHandle();
 				FontResourceManager.Dispose();
 			}
 			catch(Exception e)
@@ -1597,6 +1608,7 @@ namespace ObbeTec.Plugins.FontCases
 			{
 
 				// read the contents
+				long start = r.BaseStream.Position;
 				Byte [] versionBytes = r.ReadBytes(2);
 				Array.Reverse(versionBytes);
 				version = BitConverter.ToUInt16(versionBytes,0);
@@ -1616,13 +1628,14 @@ namespace ObbeTec.Plugins.FontCases
 				if ( version > 2 )
 					LoadVersion3(r);
 
-				// For a version above 3, another 76-byte block is read from the current stream
-				// position and overwrites the version 0 fields.
-				if ( version > 3 )
+				// Versions 4 and 5 keep the fields read above. For a later version, the version 0
+				// block is read again from the start of the table.
+				if ( version > 5 )
 				{
-					// Version above currently defined or supported is 4
+					// Version above currently defined or supported is 5
 					// Load version 0 here... 
 					PluginCommon.AddErrorEntry("Unsupported version " + version + " in " + path + " of OS/2 table. Please notify the software maintainers to update their libraries. Will attempt to load version 0.",ErrorSeverity.Normal );
+					r.BaseStream.Seek( start + 2, SeekOrigin.Begin );
 					LoadVersion0(r);
 				}
 			}

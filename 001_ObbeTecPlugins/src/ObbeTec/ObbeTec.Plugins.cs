@@ -71,6 +71,7 @@ namespace ObbeTec
 						{
 							populator.Stop();
 						}
+						PluginCommon.SystemFontsChanged -= new SystemFontsChangedHandler(PluginCommon_SystemFontsChanged);
 						PluginCommon.Configuration.SetConfigValue(this.GetProductName(), "CategorizerPanelIsExpanded", this.collapseCategorizers.Expanded);
 						PluginCommon.Configuration.SetConfigValue(this.GetProductName(), "CharViewPanelIsExpanded", this.charViewPanel.Expanded);
 						PluginCommon.Configuration.SetConfigValue(this.GetProductName(), "CharViewPanelHeight", this.charViewPanel.ExpandedHeight);
@@ -606,10 +607,10 @@ namespace ObbeTec
 						{
 							if (!comboHist.Items.Contains(histText))
 							{
-								// A new folder is only added to the history here; its list is
-								// loaded later, when the entry is selected and this handler runs
-								// again.
+								// A new folder is added to the history, and this handler runs
+								// again to load its list.
 								comboHist.Items.Insert(0, histText );
+								this.cmbHistory_TextChanged(sender, e);
 							}
 							else
 							{
@@ -821,7 +822,7 @@ namespace ObbeTec
 					catch (Exception ex)
 					{
 						Console.WriteLine("Failed to refresh list!!!!!!!!!!!!!!!!!!!!!!!!!! " + ex);
-						this.listBox1.Text = oldSize.ToString();
+						this.listBox1.PreviewSize = oldSize;
 					}
 				}
 				private void btnPrint_Click(object sender, System.EventArgs e)
@@ -893,9 +894,8 @@ namespace ObbeTec
 							FileInfo info = new FileInfo(fileStr);
 							if (((info.Attributes & FileAttributes.Directory) != 0))
 							{
-								// Dropped folders go through the folder cache without force, so a
-								// folder that is already cached adds its existing fonts.
-								fontFolders.AddRange(this.MakeFolderFontList(new DirectoryInfo(info.FullName), false));
+								// A dropped folder's font files load with the dropped files.
+								fontFiles.AddRange(FontCaseFunctions.GetLoadableFonts(info.FullName, this.IncludeSubfolders));
 							}
 							else
 							{
