@@ -134,8 +134,8 @@ namespace ObbeTec.Tests
 			TestHome.Sh("mkdir ~/Desktop/j14\\ tree/stuck && touch ~/Desktop/j14\\ tree/stuck/$(printf 'bad\\377')");
 			Menu(tree, folder, "Refresh");
 			TestHome.AnswerMessageBoxes(DialogResult.Yes);
-			Menu(tree, Node(folder.Nodes, "stuck"), "Delete");
-			TestHome.Sh("rm -r ~/Desktop/j14\\ tree/stuck");
+			try { Menu(tree, Node(folder.Nodes, "stuck"), "Delete"); }
+			finally { TestHome.Sh("rm -r ~/Desktop/j14\\ tree/stuck"); }
 			Assert.Contains("Failed to delete " + new DirectoryInfo(Node(folder.Nodes, "stuck").FullPath).FullName, PluginCommon.ErrorLogContents);
 
 			File.Copy(Path.Combine(folder.FullPath, "a.ttf"), Path.Combine(folder.FullPath, "sub", "c.ttf"));
