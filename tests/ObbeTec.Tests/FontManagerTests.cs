@@ -80,6 +80,17 @@ namespace ObbeTec.Tests
 
 			History.ContextMenu.MenuItems[0].PerformClick();
 			Assert.Equal(folder, Clipboard.GetDataObject().GetData(typeof(string)));
+
+			// A folder typed while fonts load is loaded instead; a load that does not end in 30 s ends the run.
+			string typed = TestHome.Folder("j3 typed");
+			TestHome.CopyFont("DejaVuSans.ttf", typed, "typed.ttf");
+			EventHandler type = delegate { if (History.Text != typed) History.Text = typed; };
+			PluginCommon.UpdateProgress += type;
+			using (new System.Threading.Timer(delegate { Console.Error.WriteLine("Loading has not returned: the run ends."); Environment.Exit(1); }, null, 30000, System.Threading.Timeout.Infinite))
+				try { History.Text = "Installed"; TestHome.Pump(); }
+				finally { PluginCommon.UpdateProgress -= type; }
+			TestHome.Pump();
+			Assert.Equal(new[] { "typed.ttf" }, Rows.Select(f => Path.GetFileName(f.FilePath)));
 		}
 
 		[Fact]

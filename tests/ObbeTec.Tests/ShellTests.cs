@@ -55,7 +55,10 @@ namespace ObbeTec.Tests
 			ComboBox history = TestHome.Field<ComboBox>(TestHome.FontManager, "cmbHistory");
 			Assert.Equal(folder.FullPath, history.Text);
 			Assert.Equal(new[] { "a.ttf", "b.otf" }, TestHome.List.Items.Cast<FontCaseListBoxItem>().Select(i => Path.GetFileName(i.FontCase.FilePath)).OrderBy(n => n));
-			FontManagerTests.Show("Installed");
+			// The toolbar's Installed fonts shows them again.
+			TestHome.Call(TestHome.FontManager, "toolbar_ViewInstalledFonts", null, System.EventArgs.Empty);
+			TestHome.Pump();
+			Assert.Equal(FontCaseFunctions.GetInstalledFonts().Count, TestHome.List.Items.Count);
 			TestHome.Call(history, "OnDropDown", System.EventArgs.Empty);
 			history.SelectedIndex = history.Items.IndexOf(folder.FullPath);
 			TestHome.Call(history, "OnSelectionChangeCommitted", System.EventArgs.Empty);

@@ -48,6 +48,7 @@ namespace ObbeTec
 				protected int _numInstalled = 0;
 				protected CheckBox chkSubfold = null;
 				protected bool _historyLoaded = false;
+				protected string _historyText = null;
 		
 				/// <summary> 
 				/// Required designer variable.
@@ -433,6 +434,7 @@ namespace ObbeTec
 					this.cmbHistory.TextChanged += new EventHandler(this.cmbHistory_TextChanged);
 					this.cmbHistory.DropDown += new EventHandler(this.cmbHistory_DropDown);
 					this.cmbHistory.SelectionChangeCommitted += new EventHandler(this.cmbHistory_SelectionChangeCommitted);
+					this.cmbHistory.SelectedIndexChanged += new EventHandler(this.cmbHistory_SelectedIndexChanged);
 
 					// Selecting the "Installed" entry raises TextChanged, which loads the
 					// installed fonts, so the handler must be attached before this line.
@@ -573,15 +575,19 @@ namespace ObbeTec
 				private void cmbHistory_TextChanged(object sender, System.EventArgs e)
 				{
 					this._historyLoaded = true;
+					this._historyText = this.cmbHistory.Text;
 					try
 					{
 						// A running populator is stopped first, and its half-filled list is
 						// dropped from the folder cache so a later visit rebuilds it instead of
-						// reusing a partial list.
+						// reusing a partial list. A load still running is further up this thread's
+						// stack (this runs in its progress updates): Stop ends it, and waiting for it
+						// here would never return.
 						if (this.populator != null && this.populator.IsAlive)
 						{
 							this.populator.Stop();
-							this.EndInvoke(this.CurrentInvoke);
+							if (this.CurrentInvoke.IsCompleted)
+								this.EndInvoke(this.CurrentInvoke);
 							object fontlistkey = this.GetCachedListKey(this.SelectedFontList);
 							if (fontlistkey != null)
 							{
@@ -680,6 +686,15 @@ namespace ObbeTec
 				private void cmbHistory_SelectionChangeCommitted(object sender, System.EventArgs e)
 				{
 					this.BeginInvoke(new MethodInvoker(this.LoadChosenHistory));
+				}
+				/// <summary>
+				/// Under Mono, an entry selected after a text that was no entry then (a folder typed or
+				/// explored) raises no TextChanged; it is loaded here, unless TextChanged has loaded it.
+				/// </summary>
+				private void cmbHistory_SelectedIndexChanged(object sender, System.EventArgs e)
+				{
+					if (!this.cmbHistory.Text.Equals(this._historyText))
+						this.cmbHistory_TextChanged(this.cmbHistory, EventArgs.Empty);
 				}
 				private void LoadChosenHistory()
 				{
