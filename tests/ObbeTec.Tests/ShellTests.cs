@@ -168,8 +168,8 @@ namespace ObbeTec.Tests
 		public void J22_FileIconGivesIconsForFilesAndFolders()
 		{
 			string file = TestHome.CopyFont("DejaVuSans.ttf", TestHome.Folder("j22"), "icon.ttf");
-			Assert.Equal(SystemInformation.SmallIconSize, FileIcon.GetIcon(file, false, true).Size);
-			Assert.Equal(SystemInformation.IconSize, FileIcon.GetIcon(Path.GetDirectoryName(file), true, false).Size);
+			Assert.Equal(SystemInformation.SmallIconSize, FileIcon.GetIcon(file, false, true).ToBitmap().Size);
+			Assert.Equal(SystemInformation.IconSize, FileIcon.GetIcon(Path.GetDirectoryName(file), true, false).ToBitmap().Size);
 
 			// The main window holds a panel that a plug-in embeds.
 			Panel embedded = new Panel();
