@@ -105,6 +105,9 @@ namespace ObbeTec.Tests
 			categories.SelectedNode = bold;
 			TestHome.Pump();
 			Assert.Equal(new[] { "DejaVu Sans, Bold" }, Rows.Select(f => f.ToString()));
+			categories.SelectedNode = general.Nodes.Cast<TreeNode>().Single(n => n.Text.StartsWith("All"));
+			TestHome.Pump();
+			Assert.Equal(4, List.Items.Count);
 
 			// The family and pitch groupings work the same way for a caller, on GDI's enumeration,
 			// which gives each face its own family.
