@@ -1117,8 +1117,7 @@ namespace ObbeTec.Plugins.FontCases
 
 
 			// create a regkey about it
-			using ( RegistryKey ourRoot = FontCaseFunctions.GetCurrentWindowsLocalMachineRegKey(false) )
-			using ( RegistryKey fontRoot = ourRoot.OpenSubKey("Fonts", true) )
+			using ( RegistryKey fontRoot = FontCaseFunctions.GetCurrentWindowsFontsFolderKey(true) )
 			{
 				// don't forget to change it in UnInstall when you are changing them here!
 				string fontKey = fc.FullName + " (True Type)";
@@ -1240,8 +1239,7 @@ namespace ObbeTec.Plugins.FontCases
 			fc.FontResourceManager.AddFont( tpe, desto.FullName );
 
 			// delete regkey
-			using ( RegistryKey ourRoot = FontCaseFunctions.GetCurrentWindowsLocalMachineRegKey(false) )
-			using ( RegistryKey fontRoot = ourRoot.OpenSubKey("Fonts", true) )
+			using ( RegistryKey fontRoot = FontCaseFunctions.GetCurrentWindowsFontsFolderKey(true) )
 			{
 				// don't forget to change it in Install when you are changing them here!
 				string fontKey = fc.FullName + " (True Type)";
