@@ -171,9 +171,8 @@ namespace ObbeTec.Tests
 
 			// A filter paused while it reports its progress waits until it is resumed, then finishes.
 			FontCaseListBox filtered = new FontCaseListBox();
-			FontCaseListPopulator populator = null;
 			int finishedRows = -1;
-			populator = new FontCaseListPopulator(filtered, "", null, new ArrayList(Rows), false, (fonts, reload) => finishedRows = filtered.Items.Count);
+			FontCaseListPopulator populator = new FontCaseListPopulator(filtered, "", null, new ArrayList(Rows), false, (fonts, reload) => finishedRows = filtered.Items.Count);
 			System.Threading.Timer resume = null;
 			EventHandler pause = delegate
 			{
