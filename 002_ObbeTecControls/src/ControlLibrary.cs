@@ -633,7 +633,7 @@ namespace ObbeTec.Controls
         }
 
         public IconContextMenu(IconMenuItem[] items)
-        : base((MenuItem[])items)
+        : base(items)
         { }
     }
     #endregion

@@ -304,10 +304,10 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 																											mnuMinimizeToSysTray, 
                                                       miStartup,
 																											new IconMenuItem("-"), 
-                                                      new IconMenuItem((Image) FCCommon.GetEmbeddedIcon("Images.ObbetecExit.ico", 16, 16).ToBitmap(), "E&xit", new EventHandler(OnMenuExit))
+                                                      new IconMenuItem(FCCommon.GetEmbeddedIcon("Images.ObbetecExit.ico", 16, 16).ToBitmap(), "E&xit", new EventHandler(OnMenuExit))
 																										});
 
-			mnuAbout = new IconMenuItem((Image) FCCommon.GetEmbeddedIcon("Images.ObbeTec.ico", 16, 16).ToBitmap(), "&About", new EventHandler(OnAboutClick));
+			mnuAbout = new IconMenuItem(FCCommon.GetEmbeddedIcon("Images.ObbeTec.ico", 16, 16).ToBitmap(), "&About", new EventHandler(OnAboutClick));
 
       mnuHelp.MenuItems.AddRange(new MenuItem[] { 
                                                   new IconMenuItem("Online Documentation", new EventHandler(mnuOnlineDocs_Click)),

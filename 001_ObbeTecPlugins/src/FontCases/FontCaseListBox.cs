@@ -537,7 +537,7 @@ namespace ObbeTec.Plugins.FontCases
 			printDoc.PrintController					= new StandardPrintController();
 			printPreviewDialog.Document					= printDoc;
 			printPreviewDialog.Document.PrinterSettings	= printerSett;
-			printPreviewDialog.ShowDialog((IWin32Window) this.FindForm());
+			printPreviewDialog.ShowDialog(this.FindForm());
 			printDoc.PrintController					= printController;
 			Invalidate();
 		}
@@ -547,7 +547,7 @@ namespace ObbeTec.Plugins.FontCases
 			dlg.ShowNetwork								= true;
 			printDoc.PrinterSettings					= printerSett;
 			dlg.Document								= printDoc;
-			if (dlg.ShowDialog((IWin32Window) this.FindForm()) == DialogResult.OK)
+			if (dlg.ShowDialog(this.FindForm()) == DialogResult.OK)
 			{
 				dlg.Document.Print();
 			}
@@ -560,7 +560,7 @@ namespace ObbeTec.Plugins.FontCases
 			PageSetupDialog dlg				= new PageSetupDialog();
 			dlg.Document					= printDoc;
 			dlg.PrinterSettings				= ps;
-			if (dlg.ShowDialog((IWin32Window) this.FindForm()) == DialogResult.OK) 
+			if (dlg.ShowDialog(this.FindForm()) == DialogResult.OK) 
 			{
 				printerSett					= dlg.PrinterSettings;
 			}
@@ -728,8 +728,8 @@ namespace ObbeTec.Plugins.FontCases
 			IntPtr hdc						= WindowsAPI.GetDC(IntPtr.Zero);
 			// These ratios convert screen pixels to device pixels; a 600 DPI printer over a 96 DPI
 			// screen gives 6.25. The screen DC is released straight away.
-			dpiXRatio						= e.Graphics.DpiX / (float)WindowsAPI.GetDeviceCaps(hdc, WindowsAPI.LOGPIXELSX);
-			dpiYRatio						= e.Graphics.DpiY / (float)WindowsAPI.GetDeviceCaps(hdc, WindowsAPI.LOGPIXELSY);
+			dpiXRatio						= e.Graphics.DpiX / WindowsAPI.GetDeviceCaps(hdc, WindowsAPI.LOGPIXELSX);
+			dpiYRatio						= e.Graphics.DpiY / WindowsAPI.GetDeviceCaps(hdc, WindowsAPI.LOGPIXELSY);
 			WindowsAPI.ReleaseDC(IntPtr.Zero, hdc);
 
 			int x_start						= (int)((e.MarginBounds.Left + 1) * dpiXRatio);
@@ -864,7 +864,7 @@ namespace ObbeTec.Plugins.FontCases
 							// Progress is reported every tenth of the entries, but at least every
 							// 50. For example, 200 entries report every 20, 1000 entries report
 							// every 50, and fewer than 10 entries report after each one.
-							int pct							= Math.Min((int)(count/10), 50);
+							int pct							= Math.Min(count/10, 50);
 							int showProg					= 0;
 							while (re.Next()) {
 								string f					= re.value as string;

@@ -55,7 +55,7 @@ namespace ObbeTec.Plugins.FontCases
 
 		public virtual void SortCategories ()
 		{
-			this.SortCategories ((IComparer)null);
+			this.SortCategories (null);
 		}
 
            

@@ -302,7 +302,7 @@ namespace ObbeTec.Plugins.FontCases
 				if ( ( ( int ) _macStyle & ( int ) FontMacStyle.Bold ) > 0 )
 					Weight = FontWeight.FW_BOLD;
 			}
-			get { return (FontMacStyle)_macStyle; }
+			get { return _macStyle; }
 		}
 
 		public FontOriginalStyle OriginalStyle

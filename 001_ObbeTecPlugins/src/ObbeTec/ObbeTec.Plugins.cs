@@ -1047,7 +1047,7 @@ namespace ObbeTec
 				{
 					if (e.KeyCode == Keys.Space)
 					{
-						this.listBox1_DoubleClick(sender, (System.EventArgs) e);
+						this.listBox1_DoubleClick(sender, e);
 						return;
 					}
 				}
