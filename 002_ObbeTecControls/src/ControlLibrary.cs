@@ -55,8 +55,7 @@ namespace ObbeTec.Controls
         {
             try 
             {
-                Image currImage = null;
-                currImage = ImageList[currentIndex];
+                Image currImage = ImageList[currentIndex];
                 // Centring offset, e.g. a 40 px wide control with a 32 px frame draws at x = 4.
                 e.Graphics.DrawImageUnscaled(
                     currImage, 

@@ -47,8 +47,7 @@ namespace ObbeTec.Plugins
 			{
 				if ((p != null) && (p.IsGUIPlugin()))
 				{
-					IObbeTecPlugin guiPlugin = p;
-					PluginMenuItem pmi = new PluginMenuItem(guiPlugin.GetProductName(), guiPlugin);
+					PluginMenuItem pmi = new PluginMenuItem(p.GetProductName(), p);
 					pmi.Click +=new EventHandler(menuItemClickHandler);
 					parentItems.Add(pmi);
 				}

@@ -95,8 +95,6 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 		/// </summary>
 		/// <returns></returns>
     public Control CreateLayout() {
-			Common c = new Common();
-
 			Init();
 			HidePanels();
 			// Passing INSYSTRAY on the command line, in any letter case, starts the window hidden
@@ -130,8 +128,7 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
     #endregion//IObbeTecPlugin methods
 
 		private static string GetStatusText(string hashVal) {
-			string statusText = "";
-			return statusText;
+			return "";
 		}
 		/// <summary>
 		/// If the plugin wants to "embed" itself in another plugin, it supplies this method.
@@ -288,8 +285,6 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
       mnuPlugins = new IconMenuItem("&Plugins");
 
 
-      // The local name shadows the field on purpose; both refer to the same tray icon.
-      NotifyIcon notifyIcon = this.notifyIcon;
       MenuItem showapp = new MenuItem("Show "+PluginCommon.ApplicationPlugin.GetProductName(), new EventHandler(showApp_Click));
       showapp.DefaultItem = true;
       

@@ -12,9 +12,7 @@ namespace ObbeTec.Plugins.FontCases
 
 		public override ArrayList GetCategories (FontCase fc)
 		{
-			ArrayList list = null;
-
-			list = new ArrayList(1);
+			ArrayList list = new ArrayList(1);
 
 			// Throws on an empty friendly name. Letters group by upper case, digits under "#",
 			// everything else under "*".

@@ -14,9 +14,7 @@ namespace ObbeTec.Plugins.FontCases
 
 		public override ArrayList GetCategories (FontCase fc)
 		{
-			ArrayList list = null;
-
-			list = new ArrayList(4);
+			ArrayList list = new ArrayList(4);
 			
 			// Adds the enum value itself, not its name. Families are numbers in the high nibble,
 			// not bits, so a font joins the one family it has.

@@ -103,10 +103,9 @@ namespace ObbeTec.Plugins.FontCases
 		
 		public static RegistryKey GetCurrentWindowsLocalMachineRegKey(bool writeAccess)
 		{
-			RegistryKey rk = null;
 			// The NT key is tried first and the non-NT key is the fallback. Null comes back when
 			// neither key opens.
-			rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", writeAccess);
+			RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", writeAccess);
 			if (rk == null)
 			{
 				rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion", writeAccess);

@@ -15,9 +15,7 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			// Always exactly one category: the enum name of the file type, so the name passes
 			// through unchanged.
-			ArrayList list = null;
-
-			list = new ArrayList(1);
+			ArrayList list = new ArrayList(1);
 			list.Add(fc.FontFileType.ToString());
 			
 			return list;

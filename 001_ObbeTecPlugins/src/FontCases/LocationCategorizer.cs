@@ -13,9 +13,7 @@ namespace ObbeTec.Plugins.FontCases
 
 		public override ArrayList GetCategories (FontCase fc)
 		{
-			ArrayList list = null;
-
-			list = new ArrayList(1);
+			ArrayList list = new ArrayList(1);
 			// Groups by the immediate parent folder name only, so same-named folders in different
 			// paths merge; missing files get no group.
 			FileInfo fi = new FileInfo (fc.FilePath);

@@ -15,9 +15,7 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			// Every font lands in "All" plus at most one status; corruption takes precedence over
 			// installed state.
-			ArrayList list = null;
-
-			list = new ArrayList(2);
+			ArrayList list = new ArrayList(2);
 			list.Add ("All");
 
               
