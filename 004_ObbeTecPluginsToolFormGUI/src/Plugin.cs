@@ -444,10 +444,10 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
 			base.OnActivated(e);
 			if(splash.Visible)
 				splash.Hide();
-			// 0x1d is WM_FONTCHANGE; sending it to itself runs the same path as a real font change
-			// and fills the counts.
+			// Sending WM_FONTCHANGE to itself runs the same path as a real font change and fills
+			// the counts.
 			if(wasInit++ == 0) {
-		    	WindowsAPI.SendMessage(Handle, 0x1d, 0, 0);
+		    	WindowsAPI.SendMessage(Handle, WindowsAPI.WM_FONTCHANGE, 0, 0);
 			  }
 		}
     protected override void OnLoad(EventArgs e) {
@@ -526,7 +526,7 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
         #region WM_FONTCHANGE
         // While IsMassInstalling is set, font-change notices are not passed on, so a batch install
         // does not trigger a recount for every font.
-        case 0x1d:
+        case WindowsAPI.WM_FONTCHANGE:
           Refresh();
           if(!IsMassInstalling) {
             PluginCommon.RaiseSystemFontsChanged();
