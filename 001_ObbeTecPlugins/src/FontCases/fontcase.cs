@@ -1585,8 +1585,8 @@ namespace ObbeTec.Plugins.FontCases
 			public UInt16 sTypoAscender;		    
 			public UInt16 sTypoDescender;			  
 			public UInt16 sTypoLineGap;			 
-			public UInt16 sTypoWinAscent;			
-			public UInt16 sTypoWinDescent;
+			public UInt16 usWinAscent;			
+			public UInt16 usWinDescent;
 
 			public UInt32 ulCodePageRange1 = 0;
 			public UInt32 ulCodePageRange2 = 0;
@@ -1681,8 +1681,8 @@ namespace ObbeTec.Plugins.FontCases
 				this.sTypoAscender		= BitConverter.ToUInt16(loader,8);
 				this.sTypoDescender		= BitConverter.ToUInt16(loader,6);
 				this.sTypoLineGap			= BitConverter.ToUInt16(loader,4);
-				this.sTypoWinAscent		= BitConverter.ToUInt16(loader,2);
-				this.sTypoWinDescent	= BitConverter.ToUInt16(loader,0);
+				this.usWinAscent		= BitConverter.ToUInt16(loader,2);
+				this.usWinDescent	= BitConverter.ToUInt16(loader,0);
 			}
 
 			public void LoadVersion1(BinaryReader r)
