@@ -127,7 +127,7 @@ namespace ObbeTec.Plugins.FontCases
 
 			mniInstall		= new IconMenuItem(popupMenu.IconImageList.Images[0], "Install", new EventHandler(ctx_Install), Shortcut.Ins);
 			mniInstall.Enabled = false;
-			mniUninstall	= new IconMenuItem(popupMenu.IconImageList.Images[1], "Uninstall", new EventHandler(ctx_Uinstall), Shortcut.Del);
+			mniUninstall	= new IconMenuItem(popupMenu.IconImageList.Images[1], "Uninstall", new EventHandler(ctx_Uninstall), Shortcut.Del);
 			mniUninstall.Enabled = false;
 			mniDelete		= new IconMenuItem(popupMenu.IconImageList.Images[6], "Delete", new EventHandler(ctx_Delete), Shortcut.ShiftDel);
 			mniDelete.Enabled = false;
@@ -810,7 +810,7 @@ namespace ObbeTec.Plugins.FontCases
 		{
 			InstallSelected();
 		}
-		protected void ctx_Uinstall(object sender, EventArgs e)
+		protected void ctx_Uninstall(object sender, EventArgs e)
 		{
 			UninstallSelected();
 		}
