@@ -7,7 +7,7 @@
 # Mono's machine registry (/etc/mono/registry) is root's too, and its Fonts key lists the system fonts
 # folder, which is the user's own ~/.fonts: for another user Mono keeps that hive in the user's own
 # registry folder (~/.mono/registry), unless MONO_REGISTRY_PATH names one.
-cd "$(dirname "$0")/004_ObbeTecPluginsToolFormGUI/bin/Debug/net48" || exit 1
+cd "$(dirname "$0")/ObbeTecFontTools/bin/Debug/net48" || exit 1
 startup="${XDG_CONFIG_DIRS:-/etc/xdg}"
 startup="${startup%%:*}/autostart"
 shortcut() { [ -e "$1/ObbeTec Font Tools.lnk" ] || { mkdir -p "$1" && echo "$(cd ../../../.. && pwd)/start.sh INSYSTRAY" > "$1/ObbeTec Font Tools.lnk"; } 2>/dev/null; }
