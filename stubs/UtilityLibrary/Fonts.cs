@@ -1,7 +1,7 @@
 // Stand-in for the GDI font calls of UtilityLibrary.Win32.WindowsAPI. The process's font table is
 // fontconfig's: a loaded file is added to it as an application font, so that System.Drawing
-// (Mono's libgdiplus) finds its face by name as GDI would, and the installed fonts are the others
-// fontconfig lists. A font handle names a System.Drawing.Font made from a LOGFONT.
+// (Mono's libgdiplus) finds its face by name and draws it as GDI would, and the installed fonts are
+// the others fontconfig lists. A font handle names a System.Drawing.Font made from a LOGFONT.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -45,11 +45,16 @@ namespace UtilityLibrary.Win32
 		[DllImport(Lib)] static extern int FcWeightToOpenType(int weight);
 		[DllImport(Lib)] static extern int FcConfigAppFontAddFile(IntPtr config, byte[] file);
 		[DllImport(Lib)] static extern void FcConfigAppFontClear(IntPtr config);
+		[DllImport("libgdiplus")] static extern int GdipNewInstalledFontCollection(out IntPtr collection);
+		[DllImport("libpangoft2-1.0.so.0")] static extern void pango_fc_font_map_config_changed(IntPtr fontMap);
 
 		/// <summary>Adds the file to the fonts of this process; false when it is not a font.</summary>
 		public static bool AddApplicationFont(string file)
 		{
-			return FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file)) != 0;
+			if (FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file)) == 0)
+				return false;
+			DrawWithApplicationFonts();
+			return true;
 		}
 
 		/// <summary>Leaves only these files among the fonts of this process.</summary>
@@ -57,7 +62,21 @@ namespace UtilityLibrary.Win32
 		{
 			FcConfigAppFontClear(IntPtr.Zero);
 			foreach (string file in files)
-				AddApplicationFont(file);
+				FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file));
+			DrawWithApplicationFonts();
+		}
+
+		/// <summary>
+		/// Has System.Drawing draw in the fonts of this process as they are now. libgdiplus (built
+		/// with Pango, as Debian's is) draws text through the Pango font map of its installed font
+		/// collection, the collection's third field, which keeps the font list it read when it first
+		/// drew until it is told that the configuration changed.
+		/// </summary>
+		static void DrawWithApplicationFonts()
+		{
+			IntPtr collection;
+			GdipNewInstalledFontCollection(out collection);
+			pango_fc_font_map_config_changed(Marshal.ReadIntPtr(collection, 2 * IntPtr.Size));
 		}
 
 		static byte[] Utf8(string s)
