@@ -375,6 +375,9 @@ namespace ObbeTec.Plugins.ToolForm.GUI {
     protected virtual void OnMenuExit(object sender, EventArgs e) {
       exiting = true;
       notifyIcon.Visible = false;
+      // Under Mono a window hidden in the tray is not among the forms Application.Exit closes, so it
+      // is closed here, which records its settings before ApplicationExit saves them.
+      Close();
       Application.Exit();
     }
     

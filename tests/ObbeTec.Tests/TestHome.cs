@@ -109,6 +109,30 @@ namespace ObbeTec.Tests
 			}
 		}
 
+		/// <summary>
+		/// Runs the program as its startup shortcut does, hidden in the tray (trayer's), and ends it
+		/// with the tray menu's Exit.
+		/// </summary>
+		public static void RunProgramInTray()
+		{
+			using (System.Diagnostics.Process tray = Start("trayer", "--edge top --align left --widthtype request"))
+			using (System.Diagnostics.Process program = Start("mono", "ObbeTecFontTools.exe INSYSTRAY"))
+			{
+				for (int i = 0; i < 60 && !program.WaitForExit(1000); i++)
+					foreach (string panel in Xdotool("search --classname ^panel$").Split('\n'))
+						if (panel.Length > 0)
+						{
+							Xdotool("mousemove --window " + panel + " 12 12 click 3 sleep 1");
+							foreach (string menu in Xdotool("search --onlyvisible --name \"^Menu PopUp$\"").Split('\n'))
+								if (menu.Length > 0)
+									Xdotool("mousemove --window " + menu + " 20 38 click 1");
+						}
+				if (!program.HasExited)
+					program.Kill();
+				tray.Kill();
+			}
+		}
+
 		/// <summary>The configuration file of the program that RunProgram runs.</summary>
 		public static readonly string ProgramConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ObbeTecFontTools.cfg");
 

@@ -171,15 +171,19 @@ namespace ObbeTec.Tests
 				"IncludeSubfolders", true, "ShowFontDetails", true };
 			for (int i = 0; i < fontManager.Length; i += 2)
 				earlier.SetConfigValue("Font Manager", (string)fontManager[i], fontManager[i + 1]);
-			using (Stream s = File.Create(TestHome.ProgramConfig))
-				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, earlier);
+			// Ended with File > Exit while shown, and with the tray's Exit while hidden in the tray.
+			foreach (Action run in new Action[] { () => TestHome.RunProgram(), TestHome.RunProgramInTray })
+			{
+				using (Stream s = File.Create(TestHome.ProgramConfig))
+					new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, earlier);
 
-			TestHome.RunProgram();
-			PluginCommon.PluginConfiguration saved = TestHome.ReadConfig(TestHome.ProgramConfig);
-			Assert.Equal("Font Manager", saved.GetConfigValue("ObbeTec Font Tools", "DefaultPlugin"));
-			Assert.Equal(new Size(800, 600), saved.GetConfigValue("ObbeTec Font Tools", "FormWindowSize"));
-			for (int i = 0; i < fontManager.Length; i += 2)
-				Assert.Equal(fontManager[i + 1], saved.GetConfigValue("Font Manager", (string)fontManager[i]));
+				run();
+				PluginCommon.PluginConfiguration saved = TestHome.ReadConfig(TestHome.ProgramConfig);
+				Assert.Equal("Font Manager", saved.GetConfigValue("ObbeTec Font Tools", "DefaultPlugin"));
+				Assert.Equal(new Size(800, 600), saved.GetConfigValue("ObbeTec Font Tools", "FormWindowSize"));
+				for (int i = 0; i < fontManager.Length; i += 2)
+					Assert.Equal(fontManager[i + 1], saved.GetConfigValue("Font Manager", (string)fontManager[i]));
+			}
 		}
 
 		[Fact]
