@@ -92,6 +92,24 @@ namespace ObbeTec.Tests
 			bool left = File.Exists(backup);
 			File.Delete(backup);
 			Assert.False(left);
+
+			// A font an earlier run installed is uninstalled when it is deleted from the fonts folder's
+			// list, whose paths are written with "/" where the installed list's are written with "\".
+			FontCase.UninstallBeforeDeleting = false;
+			TestHome.MakeFont("DejaVuSans.ttf", TestHome.Fonts, "Delold.ttf", "Delold");
+			using (RegistryKey fonts = FontCaseFunctions.GetCurrentWindowsFontsFolderKey(true))
+				fonts.SetValue("Delold Sans (True Type)", "Delold.ttf");
+			FontManagerTests.Show("Installed");
+			FontManagerTests.Show(TestHome.Fonts);
+			List.SetSelected(List.Items.Cast<FontCaseListBoxItem>().ToList().FindIndex(i => i.FontCase.FilePath.EndsWith("/Delold.ttf")), true);
+			TestHome.AnswerMessageBoxes(DialogResult.Yes, DialogResult.OK);
+			List.DeleteSelected();
+			Assert.False(File.Exists(Path.Combine(TestHome.Fonts, "Delold.ttf")));
+			Assert.Null(FontsKeyValue("Delold Sans (True Type)"));
+			backup = Path.Combine(PluginCommon.FontsBackupFolder, "Delold.ttf");
+			left = File.Exists(backup);
+			File.Delete(backup);
+			Assert.False(left);
 		}
 	}
 }

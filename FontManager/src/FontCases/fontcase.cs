@@ -155,8 +155,8 @@ namespace ObbeTec.Plugins.FontCases
 		/// </summary>
 		public bool IsInstalledInstance
 		{
-			// Compared case-insensitively, because Windows file paths are case-insensitive.
-			get { return FontResourceManager.LoadedFilePath.ToLower().Equals(FilePath.ToLower()); }
+			// Compared case-insensitively and with either separator, as Windows reads file paths.
+			get { return FontResourceManager.LoadedFilePath.Replace('/', '\\').ToLower().Equals(FilePath.Replace('/', '\\').ToLower()); }
 		}
 		#endregion	
 
