@@ -78,6 +78,14 @@ namespace ObbeTec.Tests
 			Assert.Equal(1, folder.Nodes.Count);
 			folder.Expand();
 			Assert.Equal("sub", ((FolderListNode)folder.Nodes[0]).Name);
+
+			// Under My Computer, the drive root's folders are browsed as any other.
+			FolderListNode computer = Node(tree.Nodes, "My Computer");
+			computer.Expand();
+			FolderListNode root = Node(computer.Nodes, "/");
+			root.Expand();
+			Assert.Equal("/tmp", Node(root.Nodes, "tmp").FullPath);
+			Assert.NotEmpty(Node(root.Nodes, "tmp").Nodes);
 		}
 
 		[Fact]
@@ -96,6 +104,10 @@ namespace ObbeTec.Tests
 			TestHome.Call(tree, "OnDragDrop", new DragEventArgs(new DataObject(dragged), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
 			Assert.True(File.Exists(Path.Combine(folder.FullPath, "drag1.ttf")));
 			Assert.True(File.Exists(Path.Combine(folder.FullPath, "drag2.ttf")));
+			// The folder's font count follows the files copied into it.
+			for (int i = 0; i < 50 && folder.NumFonts != 4; i++)
+				TestHome.Pump();
+			Assert.Equal("j13 target : 4 fonts", folder.Text);
 
 			// The list starts a drag once the pointer leaves the rectangle around the press.
 			// The press selects its row before a drag can start, so the drag carries that row.

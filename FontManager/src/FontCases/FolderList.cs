@@ -470,9 +470,9 @@ namespace ObbeTec.Plugins.FontCases
 			catch (Exception) {}
 
 			string fullPath;
-			// Drive roots already end in a backslash ("C:\"), so one is appended only when it is
+			// Drive roots already end in a separator ("C:\", "/"), so one is appended only when it is
 			// missing.
-			if (path.Length > 0 && !path.EndsWith(@"\"))
+			if (path.Length > 0 && !path.EndsWith(@"\") && !path.EndsWith("/"))
 				fullPath = path + @"\";
 			else
 				fullPath = path;

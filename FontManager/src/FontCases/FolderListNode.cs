@@ -67,7 +67,8 @@ namespace ObbeTec.Plugins.FontCases
                             // stored.
                             if ( (File.GetAttributes(value) & FileAttributes.Directory) != 0)
                             {
-                                watcher = new FileSystemWatcher(value);
+                                // The watcher takes the path with the system's own separator.
+                                watcher = new FileSystemWatcher(value.Replace('\\', Path.DirectorySeparatorChar));
 
                                 watcher.NotifyFilter = 
                                     NotifyFilters.DirectoryName |
