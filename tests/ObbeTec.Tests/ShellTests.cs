@@ -137,6 +137,11 @@ namespace ObbeTec.Tests
 			Assert.Equal("Renamed", created.Name);
 			Assert.True(Directory.Exists(created.FullPath));
 			Assert.False(Directory.Exists(Path.Combine(folder.FullPath, "New Folder")));
+			// The name of a folder beside it is refused with a message, and it keeps its own.
+			TestHome.AnswerMessageBoxes(DialogResult.OK);
+			TestHome.Call(tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(created, "sub"));
+			Assert.Equal("Renamed", created.Name);
+			Assert.True(Directory.Exists(created.FullPath));
 
 			Menu(tree, created, "Delete");
 			Assert.False(Directory.Exists(Path.Combine(folder.FullPath, "Renamed")));

@@ -240,7 +240,7 @@ namespace ObbeTec.Plugins.FontCases
 				{
 					FileInfo org = new FileInfo(node.FullPath);
 					FileInfo dest = new FileInfo(org.DirectoryName + @"\" + e.Label);
-					if (dest.Exists)
+					if (dest.Exists || Directory.Exists(dest.FullName))
 					{
 						MessageBox.Show("Cannot rename " + org.Name + " to " + dest.Name + " because the destination name already exists.");
 					}
