@@ -526,12 +526,20 @@ namespace ObbeTec.Plugins.FontCases
 			return false;
 		}
 
+		private delegate void UpdateNodeFontCountHandler(FolderListNode n, string path);
+
 		/// <summary>
 		/// Counts loadable fonts directly in path, not in subfolders. With 3 fonts the label
 		/// becomes "Name : 3 fonts" in boldFont. With none the label is the plain name.
 		/// </summary>
 		public void UpdateNodeFontCount(FolderListNode n, string path)
 		{
+			// The folder watchers call this on a worker thread; the node is updated on the tree's.
+			if (InvokeRequired)
+			{
+				BeginInvoke(new UpdateNodeFontCountHandler(UpdateNodeFontCount), new object[] { n, path });
+				return;
+			}
 			if (path.Equals(""))
 				return;
 
