@@ -374,11 +374,11 @@ namespace UtilityLibrary.Win32
 			return handle;
 		}
 
+		/// <summary>The handle's font; null when it names none.</summary>
 		internal static Font FontFromHandle(IntPtr handle)
 		{
 			Font font;
-			if (!fontHandles.TryGetValue(handle, out font))
-				throw new ArgumentException("Not a font handle: " + handle);
+			fontHandles.TryGetValue(handle, out font);
 			return font;
 		}
 

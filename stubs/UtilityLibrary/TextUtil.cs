@@ -21,9 +21,18 @@ namespace UtilityLibrary.General
 
 	public class TextUtil
 	{
+		/// <summary>
+		/// Draws or measures in the handle's font. A handle that names no font (zero, when
+		/// CreateFontIndirectEx found no face) draws nothing and measures empty.
+		/// </summary>
 		public static int DrawTextFromHFont(Graphics g, string text, IntPtr hFont, ref Rectangle rect, int flags)
 		{
-			return DrawText(g, text, WindowsAPI.FontFromHandle(hFont), ref rect, flags);
+			Font font = WindowsAPI.FontFromHandle(hFont);
+			if (font != null)
+				return DrawText(g, text, font, ref rect, flags);
+			if ((flags & (int)DrawTextFormatFlags.DT_CALCRECT) != 0)
+				rect.Size = Size.Empty;
+			return 0;
 		}
 
 		public static int DrawText(Graphics g, string text, Font font, Rectangle rect, int flags)
