@@ -44,24 +44,57 @@ namespace UtilityLibrary.Win32
 		[DllImport(Lib)] static extern IntPtr FcFreeTypeQuery(byte[] file, int id, IntPtr blanks, out int count);
 		[DllImport(Lib)] static extern int FcWeightToOpenType(int weight);
 		[DllImport(Lib)] static extern int FcConfigAppFontAddFile(IntPtr config, byte[] file);
-		[DllImport(Lib)] static extern void FcConfigAppFontClear(IntPtr config);
+		[DllImport(Lib)] static extern IntPtr FcConfigGetFonts(IntPtr config, int set);
+		[DllImport(Lib)] static extern int FcInitReinitialize();
+		[DllImport(Lib)] static extern int FcInitBringUptoDate();
+		[DllImport(Lib)] static extern IntPtr FcConfigGetCurrent();
 		[DllImport("libgdiplus")] static extern int GdipNewInstalledFontCollection(out IntPtr collection);
 		[DllImport("libpangoft2-1.0.so.0")] static extern void pango_fc_font_map_config_changed(IntPtr fontMap);
+
+		/// <summary>The files added to the fonts of this process.</summary>
+		static readonly List<string> applicationFonts = new List<string>();
+		/// <summary>Set when a file left the fonts of this process: the font folders are read again.</summary>
+		static bool reread;
 
 		/// <summary>Adds the file to the fonts of this process; false when it is not a font.</summary>
 		public static bool AddApplicationFont(string file)
 		{
+			KeepApplicationFonts();
 			if (FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file)) == 0)
 				return false;
+			applicationFonts.Add(file);
 			DrawWithApplicationFonts();
 			return true;
 		}
 
-		/// <summary>Leaves only these files among the fonts of this process.</summary>
-		public static void SetApplicationFonts(IEnumerable<string> files)
+		/// <summary>
+		/// Takes the file out of the fonts of this process, added or installed. fontconfig may list it
+		/// among the installed fonts, and its caller may move or delete it next: so the font folders
+		/// are read again before the fonts are next used.
+		/// </summary>
+		public static void RemoveFont(string file)
 		{
-			FcConfigAppFontClear(IntPtr.Zero);
-			foreach (string file in files)
+			applicationFonts.Remove(file);
+			reread = true;
+		}
+
+		/// <summary>
+		/// Keeps the fonts of this process in fontconfig's configuration. fontconfig makes a new one
+		/// without them when it reads its font folders again: here once its rescan interval has passed
+		/// and a folder changed, or after a file was removed. The files are then added to the new
+		/// configuration, and System.Drawing draws with it.
+		/// </summary>
+		static void KeepApplicationFonts()
+		{
+			const int FcSetApplication = 1;
+			if (reread)
+				FcInitReinitialize();
+			else
+				FcInitBringUptoDate();
+			if (!reread && (applicationFonts.Count == 0 || FcConfigGetFonts(IntPtr.Zero, FcSetApplication) != IntPtr.Zero))
+				return;
+			reread = false;
+			foreach (string file in applicationFonts)
 				FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file));
 			DrawWithApplicationFonts();
 		}
@@ -175,7 +208,8 @@ namespace UtilityLibrary.Win32
 			IntPtr os = FcObjectSetCreate();
 			foreach (string obj in new string[] { "family", "style", "fullname", "file", "weight", "slant", "spacing" })
 				FcObjectSetAdd(os, obj);
-			IntPtr set = FcFontList(IntPtr.Zero, pattern, os);
+			KeepApplicationFonts();
+			IntPtr set = FcFontList(FcConfigGetCurrent(), pattern, os);
 			if (set != IntPtr.Zero)
 			{
 				int count = Marshal.ReadInt32(set);
@@ -263,13 +297,14 @@ namespace UtilityLibrary.Win32
 				if (--loaded.References == 0)
 				{
 					loadedFiles.Remove(key);
-					FontConfig.SetApplicationFonts(loadedFiles.Keys);
+					FontConfig.RemoveFont(key);
 				}
 				return true;
 			}
 			if (!removedInstalledFiles.Contains(key) && InstalledFaces(null).Exists(f => f.File == key))
 			{
 				removedInstalledFiles.Add(key);
+				FontConfig.RemoveFont(key);
 				return true;
 			}
 			return false;

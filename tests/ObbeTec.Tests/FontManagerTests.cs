@@ -97,18 +97,7 @@ namespace ObbeTec.Tests
 			TestHome.CopyFont("DejaVuSerif-Bold.ttf", drawn, "serif-bold.ttf");
 			TestHome.MakeFont("DejaVuSerif-Bold.ttf", drawn, "drawn.ttf", "Drawnj");
 			Show(drawn);
-			string[] pixels = Rows.OrderBy(f => f.ToString()).Select(f =>
-			{
-				using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(300, 60))
-				using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
-				{
-					System.Drawing.Rectangle r = new System.Drawing.Rectangle(0, 0, 300, 60);
-					g.Clear(System.Drawing.Color.White);
-					f.RecreateFontHandle();
-					UtilityLibrary.General.TextUtil.DrawTextFromHFont(g, "Hamburgefonts", f.FontHandle, ref r, 0);
-					return string.Concat(Enumerable.Range(0, 300 * 60).Select(i => b.GetPixel(i % 300, i / 300).R < 128 ? "1" : "0"));
-				}
-			}).ToArray();
+			string[] pixels = Rows.OrderBy(f => f.ToString()).Select(TestHome.Drawn).ToArray();
 			Assert.Equal(new[] { "DejaVu Serif, Bold", "Drawnj Serif, Bold" }, Rows.Select(f => f.ToString()).OrderBy(s => s));
 			Assert.Contains('1', pixels[0]);
 			Assert.Equal(pixels[0], pixels[1]);

@@ -37,6 +37,11 @@ namespace ObbeTec.Tests
 		{
 			FontCaseListBoxItem row = SelectNewFont("Instal");
 			Assert.False(row.FontCase.IsInstalled);
+			string kept = TestHome.Folder("j8 kept");
+			FontCase serif = FontCase.FromFile(TestHome.CopyFont("DejaVuSerif.ttf", kept, "serif.ttf"), FontCase.InstanceType.Private);
+			FontCase keptSerif = FontCase.FromFile(TestHome.MakeFont("DejaVuSerif.ttf", kept, "kept.ttf", "Keptsf"), FontCase.InstanceType.Private);
+			// The install changes the fonts folder in a later second than fontconfig last read it.
+			System.Threading.Thread.Sleep(1100);
 
 			List.InstallSelected();
 			string installed = Path.Combine(TestHome.Fonts, "Instal.ttf");
@@ -45,6 +50,11 @@ namespace ObbeTec.Tests
 			Assert.True(row.FontCase.IsInstalled);
 			TestHome.Pump();
 			Assert.Equal("5", TestHome.MainWindow.Controls.OfType<StatusBar>().Single().Panels[1].Text);
+			// A font loaded before is drawn in its own face once fontconfig has read the changed fonts
+			// folder again, which the tests' fontconfig does when 1 s has passed.
+			System.Threading.Thread.Sleep(1100);
+			Assert.Contains('1', TestHome.Drawn(serif));
+			Assert.Equal(TestHome.Drawn(serif), TestHome.Drawn(keptSerif));
 
 			row.FontCase.Uninstall(true);
 			File.Delete(Path.Combine(PluginCommon.FontsBackupFolder, "Instal.ttf"));
@@ -65,6 +75,24 @@ namespace ObbeTec.Tests
 			Assert.False(row.FontCase.IsInstalled);
 			Assert.Equal(FontCase.InstanceType.Private, row.FontCase.FontResourceManager.InstType);
 			File.Delete(backup);
+
+			// A font an earlier start installed, once fontconfig lists it (the tests' fontconfig reads the
+			// changed fonts folder again when 1 s has passed), is drawn from the backup after it is
+			// uninstalled, not from the file that left the fonts folder.
+			System.Threading.Thread.Sleep(1100);
+			TestHome.MakeFont("DejaVuSerif.ttf", TestHome.Fonts, "Unsold.ttf", "Unsold");
+			using (RegistryKey fonts = FontCaseFunctions.GetCurrentWindowsFontsFolderKey(true))
+				fonts.SetValue("Unsold Serif (True Type)", "Unsold.ttf");
+			System.Threading.Thread.Sleep(1100);
+			FontManagerTests.Show("Installed");
+			string serif = TestHome.Drawn(List.Items.Cast<FontCaseListBoxItem>().Single(i => i.FontCase.ToString() == "DejaVu Serif, Book").FontCase);
+			List.SetSelected(List.Items.Cast<FontCaseListBoxItem>().ToList().FindIndex(i => i.FontCase.ToString() == "Unsold Serif, Book"), true);
+			row = (FontCaseListBoxItem)List.SelectedItem;
+			List.UninstallSelected();
+			backup = Path.Combine(PluginCommon.FontsBackupFolder, "Unsold.ttf");
+			string drawn = TestHome.Drawn(row.FontCase);
+			File.Delete(backup);
+			Assert.Equal(serif, drawn);
 		}
 
 		[Fact]

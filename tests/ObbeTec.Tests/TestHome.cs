@@ -266,6 +266,21 @@ namespace ObbeTec.Tests
 			return path;
 		}
 
+		/// <summary>"Hamburgefonts" drawn in the font as its row draws it, 40 pixels high: '1' for each dark pixel, '0' for each light one.</summary>
+		public static string Drawn(ObbeTec.Plugins.FontCases.FontCase font)
+		{
+			using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(300, 60))
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
+			{
+				System.Drawing.Rectangle r = new System.Drawing.Rectangle(0, 0, 300, 60);
+				g.Clear(System.Drawing.Color.White);
+				font.Height = 40;
+				font.RecreateFontHandle();
+				UtilityLibrary.General.TextUtil.DrawTextFromHFont(g, "Hamburgefonts", font.FontHandle, ref r, 0);
+				return string.Concat(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 300 * 60), i => b.GetPixel(i % 300, i / 300).R < 128 ? "1" : "0"));
+			}
+		}
+
 		/// <summary>Where the directory entry of a font file's table begins: its tag, checksum, offset and length.</summary>
 		public static int TableEntry(byte[] font, string tag)
 		{
