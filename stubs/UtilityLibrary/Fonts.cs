@@ -90,9 +90,12 @@ namespace UtilityLibrary.Win32
 			if (reread)
 				FcInitReinitialize();
 			else
+			{
 				FcInitBringUptoDate();
-			if (!reread && (applicationFonts.Count == 0 || FcConfigGetFonts(IntPtr.Zero, FcSetApplication) != IntPtr.Zero))
-				return;
+				// a configuration that holds the files has its set of application fonts
+				if (applicationFonts.Count == 0 || FcConfigGetFonts(IntPtr.Zero, FcSetApplication) != IntPtr.Zero)
+					return;
+			}
 			reread = false;
 			foreach (string file in applicationFonts)
 				FcConfigAppFontAddFile(IntPtr.Zero, Utf8(file));
